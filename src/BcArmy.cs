@@ -501,9 +501,9 @@ namespace lanbevo
             {
                 XMLUtil.AddElementValue(elarmy, "activeTemplate", ActiveTemplate);
             }
-            // Name is the default label type and is not written; on load a missing element leaves
+            // Initials is the default label type and is not written; on load a missing element leaves
             // labelType unchanged.
-            if (labelType != BcUnit.eLabelType.Name)
+            if (labelType != BcUnit.eLabelType.Initials)
             {
                 XMLUtil.AddMandatoryElementCleanValue(elarmy, "labelType", labelType.ToString("g"));
             }

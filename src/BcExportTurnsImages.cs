@@ -5,7 +5,6 @@ namespace lanbevo
     using System.Windows;
     using Ionic.Zip;
     using System.Xml.Schema;
-    using TWWCore;
 
     class BcExportTurnsImages
     {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Batchron.Engine;
 using System.ComponentModel;
 
 namespace lanbevo {

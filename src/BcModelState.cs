@@ -109,7 +109,7 @@ namespace lanbevo
                     // The unit's model count is refreshed before the status event, so listeners
                     // see the updated count.
                     unitState.updateNumModelsFromModelStates();
-                    game.RaiseGameStatusEvent(isDestroyed ? GameStatusEventArgs.eGameEvent.modelDestroyed : GameStatusEventArgs.eGameEvent.modelAlive);
+                    game.RaiseGameStatusEvent(isDestroyed ? GameStatusEventArgs.eGameEvent.ModelRemovedFromTable : GameStatusEventArgs.eGameEvent.ModelPlacedOnTheTable);
                     if(IsSelected)
                     {   // re-select to make sure all model displayers are aware of the currently selected item.
                         game.SelectGameItem(unitState);
@@ -328,7 +328,7 @@ namespace lanbevo
         {   // models are finished moving - so we can now adjust the parent unit
             //   if parent is not in loose formation then the models
             //     cause the unit to recalculate location.
-            if (unitState.Formation != BcUnitState.eFormation.loose)
+            if (unitState.IsTightFormation)
             {
                 // In any formation but loose, the unit's footprint follows its models, so it is
                 // rebuilt after they move.

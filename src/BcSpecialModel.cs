@@ -233,9 +233,9 @@ namespace lanbevo
             XElement el = new XElement("special",
                 new XAttribute("id", UniqueID.ToString()),
                 new XAttribute("points", Points.ToString()));
-            el.AddElementValue("name", name);
-            el.AddElementValue("label", label);
-            el.AddElementValue("description", description);
+            XMLUtil.AddElementValue(el, "name", name);
+            XMLUtil.AddElementValue(el, "label", label);
+            XMLUtil.AddElementValue(el, "description", description);
             if (unitColors != null)
             {
                 unitColors.SaveXML(el);

@@ -112,10 +112,10 @@ namespace lanbevo
         {
             get
             {
-                // Destroyed units drop to the floor-tile level. An embedded unit draws one level
+                // Destroyed units drop to the ground level. An embedded unit draws one level
                 // above a carrier that is on the table and alive. Single-model units go one level
                 // higher again. Example: a carrier at Z gives a single-model passenger Z + 2.
-                int zlevel = BcPosition.LevelToZIndex((IsDestroyed) ? BcPosition.eLevel.floorTilePlacerHider : BcPosition.eLevel.unit);
+                int zlevel = BcPosition.LevelToZIndex((IsDestroyed) ? BcPosition.eLevel.Ground : BcPosition.eLevel.Man);
                 if ((null != embeddedInUnitState)
                     && embeddedInUnitState.Position.onTable
                     && !embeddedInUnitState.IsDestroyed

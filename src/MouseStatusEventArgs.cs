@@ -2,6 +2,8 @@ using System.Linq;
 using System.Windows;
 namespace lanbevo
 {
+    public delegate void RoutedMouseStatusEventHandler(object sender, MouseStatusEventArgs e);
+
     /// <summary>
     /// Routed event data for mouse status over the table: position in table units, zoom, the item
     /// under the pointer, and distance from the selected item.

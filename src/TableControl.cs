@@ -1269,7 +1269,7 @@ namespace lanbevo {
 					BcDisplayProfile.eUnitModelCombo combo = currentDisplayProfile.UnitModelCombo(unit.Formation, unit.IsActsAsModel());
 					// When the combo shows the unit only, this unit's model visuals stay marked
 					// and are removed.
-					if (combo != BcDisplayProfile.eUnitModelCombo.Unit) {
+					if (combo != BcDisplayProfile.eUnitModelCombo.UnitOnly) {
 						foreach (BcModelState model in unit.Models) {
 							if (model.IsOnTable) {
 								visModel = FindModel(model);

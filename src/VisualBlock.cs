@@ -768,7 +768,7 @@ namespace lanbevo
             // background Base Colour Gradient up top of off the brush.
             Color baseColor = selectedCols ? colors.SelectedBaseColor : colors.BaseColor;
             baseColor.A = backgroundColorOpacity();
-            if (colors.Scheme == BcColors.eScheme.OneColor || colors.Scheme == BcColors.eScheme.TwoColor)
+            if (colors.Scheme == BcColors.eScheme.SolidColor || colors.Scheme == BcColors.eScheme.TwoColor)
             {
                 // make a solid colour brush
                 bgColorBrush = new SolidColorBrush(baseColor);
@@ -1200,7 +1200,7 @@ namespace lanbevo
 
             Point locPoint = new Point(dimension.CX, padding.Top + unitDimension.Y);        // bottom/centre of object
             RotateTransform rt = null;
-            if (colors.OutsideLabelOrientation == BcColors.eTextOrientation.Horizontal)
+            if (colors.OutsideLabelOrientation == BcColors.eOutsideLabelOrientation.Horizontal)
             {
                 // horizontal
                 ft.TextAlignment = TextAlignment.Center;

@@ -102,7 +102,7 @@ namespace lanbevo
                 borderColor = component.Component.BorderColor;
                 visOpacity = (double)component.Component.Opacity / 100.0;
 
-                if (component.Type == BcComponentState.eComponentType.Terrain)
+                if (component.Type == BcComponent.eType.Terrain)
                 {
                     this.ItemZIndex = ZPOS_Terrain + component.Component.ZLevel;
                 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using System.ComponentModel;
-using Batchron.Engine;
 
 namespace lanbevo {
     /// <summary>

@@ -15,8 +15,8 @@ using System.Diagnostics;
 using Ionic.Zip;
 using System.Windows.Threading;
 
-using AlreVansUtils = TWWPFUtilityLib.Utils;
-using BindingUtils = TWWPFUtilityLib.BindingUtils;
+using AlreVansUtils = lanbevo.AlreVansUtils;
+using BindingUtils = lanbevo.BindingUtils;
 
 namespace lanbevo
 {

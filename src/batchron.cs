@@ -83,6 +83,35 @@ namespace lanbevo
         }
     }
 
+    public class IntValidationRule : ValidationRule
+    {
+        private int minValue = int.MinValue;
+        public int MinValue
+        {
+            get { return minValue; }
+            set { minValue = value; }
+        }
+
+        private int maxValue = int.MaxValue;
+        public int MaxValue
+        {
+            get { return maxValue; }
+            set { maxValue = value; }
+        }
+
+        public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
+        {
+            int i;
+            if (value == null || !int.TryParse(value.ToString(), NumberStyles.Integer, cultureInfo, out i))
+                return new ValidationResult(false, "Not a whole number.");
+
+            if (i < minValue || i > maxValue)
+                return new ValidationResult(false, String.Format("Must be from {0} to {1}.", minValue, maxValue));
+
+            return new ValidationResult(true, null);
+        }
+    }
+
     /// <summary>
     /// Interaction logic for secrets.xaml
     /// </summary>
