@@ -252,7 +252,7 @@ namespace lanbevo
             NumModels = XMLUtil.getIntegerAttribute(unitEl, "count", 0);
             MinModels = XMLUtil.getIntegerAttribute(unitEl, "sizemin", 0);
             MaxModels = XMLUtil.getIntegerAttribute(unitEl, "sizemax", 0);
-            Points = XMLUtil.getIntegerAttribute(unitEl, "costvalue", 0);
+            Points = (int)XMLUtil.getDoubleAttribute(unitEl, "costvalue", 0);
             // TroopType comes from the unit's own name, while SquadName comes from the enclosing
             // squad or link. Convert compares the two.
             TroopType = XMLUtil.getStringAttribute(unitEl, "name", null);
@@ -382,13 +382,13 @@ namespace lanbevo
             ABUnit unit = new ABUnit();
             unit.GameType = GameType;
             string linkName = XMLUtil.getStringAttribute(el, "name", null);
-            int linkPoints = XMLUtil.getIntegerAttribute(el, "costvalue", 0);
+            int linkPoints = (int)XMLUtil.getDoubleAttribute(el, "costvalue", 0);
             string linkCategory = XMLUtil.getStringAttribute(el, "category", null);
 
             //rememeber this detail if this is bundled in a SQUAD object
             unit.SquadName = XMLUtil.getStringAttribute(el, "name", null);
             unit.SquadCategory = XMLUtil.getStringAttribute(el, "category", null);
-            unit.SquadPoints = XMLUtil.getIntegerAttribute(el, "costvalue", 0);
+            unit.SquadPoints = (int)XMLUtil.getDoubleAttribute(el, "costvalue", 0);
             // Defaults to an empty string rather than null. Convert matches it against Sarge, Mus
             // and Std to set labels.
             unit.AbrevName = XMLUtil.getStringAttribute(el, "abbrev", String.Empty);

@@ -311,8 +311,10 @@ namespace lanbevo
             ABUnit unit = new ABUnit();
             unit.GameType = _gameType;
             unit.SquadName = XMLUtil.getStringAttribute(squad, "name", "Untitled");
-            unit.SquadNumModels = XMLUtil.getIntegerAttribute(squad, "models", 0);
-            unit.SquadPoints = XMLUtil.getIntegerAttribute(squad, "costvalue", 0);
+            // "models" describes the squad in words, so it holds a count only sometimes
+            int numModels;
+            unit.SquadNumModels = Int32.TryParse(XMLUtil.getStringAttribute(squad, "models", null), out numModels) ? numModels : 0;
+            unit.SquadPoints = (int)XMLUtil.getDoubleAttribute(squad, "costvalue", 0);
 
 
             XElement unitEl = XMLUtil.getElement(squad, "unit");

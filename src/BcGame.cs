@@ -449,6 +449,7 @@ namespace lanbevo
         {
             table = (BcTable)rhs.table.Clone();
             terrain = rhs.terrain.Clone();
+            terrain.Game = this;
         }
 
         /// <summary>

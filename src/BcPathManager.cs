@@ -310,6 +310,16 @@ namespace lanbevo
             return (result);
         }
 		#endregion file path utilities
+        /// <summary>
+        /// Copies each file shipped beside the program to its place in the user's folders, unless
+        /// a file of that name is already there, so the user's own edits are kept.
+        /// </summary>
+        public void PlaceShippedFiles(String programDir)
+        {
+            PlaceShippedFile(programDir, ReadMeFileName, userDocs);
+            PlaceShippedFile(programDir, Path.Combine(EXPORTDIR, "lanbevo.css"), userExportDir);
+            PlaceShippedFile(programDir, Path.Combine(CONFDIR, "battchronstdconf.xml"), userConfDir);
+        }
         #endregion public utilities
 
         #region private utilities
@@ -346,6 +356,19 @@ namespace lanbevo
                     return (null);
             appLocations.Add(p);
             return (p);
+        }
+        private void PlaceShippedFile(String programDir, String relativePath, String destDir)
+        {
+            try
+            {
+                String destPath = Path.Combine(destDir, Path.GetFileName(relativePath));
+                if (!File.Exists(destPath))
+                    File.Copy(Path.Combine(programDir, relativePath), destPath, false);
+            }
+            catch (Exception e)
+            {
+                BcLogger.Instance.Log(BcLogger.LogEntryType.Error, e, "Error placing shipped file: '" + relativePath + "'");
+            }
         }
 		#endregion private utilities
         /// <summary>

@@ -656,7 +656,7 @@ namespace lanbevo
                     if (nonWheelMove)
                     {
                         seenZeroCoords = true;
-                        sb.AppendFormat("{0} {1:0.0} inches. ", movePrefix, distance.Pythag());
+                        sb.AppendFormat("{0}{1:0.0} inches. ", movePrefix, distance.Pythag());
                     }
                 }
                  // Note: could be distance-wheel_dist since distance includes wheeling moves

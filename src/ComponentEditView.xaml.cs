@@ -64,6 +64,9 @@ namespace lanbevo
             BcCommonUtils.LoadEnumIntoList<MeasurmentUnits.eMeasurmentUnits>(comboBoxTableHeightUnits);
             BcCommonUtils.LoadEnumIntoList<BcPosition.eLevel>(comboBoxLevel);
             BcCommonUtils.LoadEnumIntoList<BcComponent.eFillType>(comboFillType);
+            BcCommonUtils.LoadEnumIntoList<BcComponent.eType>(comboBoxType);
+            BcCommonUtils.LoadEnumIntoList<BcComponent.eShape>(comboBoxShape);
+            BcCommonUtils.LoadEnumIntoList<MeasurmentUnits.eMeasurmentUnits>(comboBoxOffsetUnits);
             BcCommonUtils.LoadEnumIntoList<BcComponent.eImageFillOption>(comboBoxImageFillOption);
             BcCommonUtils.LoadEnumIntoList<BcComponent.eImageFillOption>(comboBoxVectorFillOption);
             // Stays -1 when no theme matches, which leaves the selection empty. Matching ignores

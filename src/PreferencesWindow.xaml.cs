@@ -396,6 +396,8 @@ namespace lanbevo
                 Properties.Settings.Default.DisplayWheelMoves = displayWheelMoves;
 
                 BcConfig.Instance.VisualDisplayProfile.CopyZoomLevelThresholds(workingDisplayProfileSet);
+                BcConfig.Instance.VisualDisplayProfile.ShadowEffect_Model = workingDisplayProfileSet.ShadowEffect_Model;
+                BcConfig.Instance.VisualDisplayProfile.ShadowEffect_Terrain = workingDisplayProfileSet.ShadowEffect_Terrain;
                 BcConfig.Instance.VisualDisplayProfile.SaveSettingsIni();
             }
             catch (Exception ex)

@@ -428,7 +428,7 @@ namespace lanbevo
             else
             {
                 selShapeLine2 = PathStart(pos.TransFormRelative(ConvertPosFromGame(unit.WheeledMove.Res_LendPos)).AsPoint());
-                PathAddLine(selShapeLine2, pos.TransFormRelative(ConvertPosFromGame(unit.WheeledMove.Res_LP2Pos)).AsPoint());
+                PathAddLine(selShapeLine2, pos.TransFormRelative(ConvertPosFromGame(unit.WheeledMove.Res_RP2Pos)).AsPoint());
                 cc.Add(MakeGeometry(selShapeLine2));
 
             }

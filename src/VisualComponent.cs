@@ -99,6 +99,7 @@ namespace lanbevo
         {
             if (component != null)
             {
+                labelText = null;
                 borderColor = component.Component.BorderColor;
                 visOpacity = (double)component.Component.Opacity / 100.0;
 

@@ -243,6 +243,7 @@ namespace lanbevo
             turnTitleControl.TargetElement = GameTable;
             zoomSlideControl.TargetElement = GameTable;
             zoomSlideControl.ZoomBox = zoomBox;
+            GameTable.AddHandler(TableControl.MouseStatusEvent, new RoutedMouseStatusEventHandler(GameTable_MouseStatus));
             GameTable.ActiveUnitModelComboChanged += new EventHandler(GameTable_ActiveUnitModelComboChanged);
             UpdateUnitDisplayMode();
 

@@ -1,4 +1,4 @@
-// Stands in for the outside library TWWPFUtilityLib: turns identifiers and enum names into display text.
+// Stands in for the outside library TWWPFUtilityLib: turns identifiers and enum names into display text and back.
 using System;
 using System.Globalization;
 using System.Text;
@@ -38,9 +38,20 @@ namespace TWWPFUtilityLib
             return Humanize(value.ToString());
         }
 
+        /// <summary>
+        /// Back to the enum member whose humanized name is the value
+        /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            Type enumType = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            if (value == null || !enumType.IsEnum)
+                return value;
+            foreach (string name in Enum.GetNames(enumType))
+            {
+                if (Humanize(name) == value.ToString())
+                    return Enum.Parse(enumType, name);
+            }
+            return Binding.DoNothing;
         }
     }
 }
