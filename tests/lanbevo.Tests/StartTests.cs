@@ -12,8 +12,10 @@ namespace lanbevo.Tests
         public void ShippedStandardConfigSuppliesTheTemplatesOfANewGamesDefaultRights()
         {
             // put in place as the start does: from the program's folder into the user's folders
+            string readme = Path.Combine(BcPathManager.Instance.UserDocs, BcPathManager.ReadMeFileName);
+            File.WriteAllText(readme, "the user's own notes");
             BcPathManager.Instance.PlaceShippedFiles(AppContext.BaseDirectory);
-            Assert.True(File.Exists(Path.Combine(BcPathManager.Instance.UserDocs, BcPathManager.ReadMeFileName)));
+            Assert.Equal("the user's own notes", File.ReadAllText(readme));
             Assert.True(File.Exists(Path.Combine(BcPathManager.Instance.UserExportDir, "lanbevo.css")));
             BcConfig.Instance.Load();
             BCIPRights config = BcConfig.Instance.IpRights;
@@ -28,6 +30,19 @@ namespace lanbevo.Tests
                 + "Creative Commons Attribution-ShareAlike 4.0 International</a></p>", right.AsHTML());
             Assert.Contains("Little Wars", config.GameSystems);
             Assert.Equal("Played with the rules of Little Wars by H. G. Wells", config.FindRightBySystemName("Little Wars").AsText());
+        }
+
+        [Fact]
+        public void AHintTurnedOffStaysOffWhenTheConfigIsLoadedAgain()
+        {
+            // as BcHintBox on closing, then the next start
+            BcHints.SetShowHint(BcHints.eHints.ImportTerrain, false);
+            BcConfig.Instance.SaveDefault();
+            BcHints.ReShowAllHints();
+
+            BcConfig.Instance.Load();
+            Assert.False(BcHints.IsShowHint(BcHints.eHints.ImportTerrain));
+            Assert.True(BcHints.IsShowHint(BcHints.eHints.NewArmyDef));
         }
     }
 }
