@@ -318,6 +318,8 @@ namespace lanbevo
 
         String attribution;
 
+        String notes;
+
         public const String NO_STANDARD_GAME = "No Standard Game";
 
         public const String BASIC_REPORT_ATTRIBUTION = "Basic Report Attribution";
@@ -367,6 +369,12 @@ namespace lanbevo
             set { attribution = value; }
         }
 
+        public String Notes
+        {
+            get { return notes; }
+            set { notes = value; }
+        }
+
         public String SystemName
         {
             get { return systemName; }
@@ -390,6 +398,7 @@ namespace lanbevo
             newobj.item = this.item;
             newobj.ipOwner = this.ipOwner;
             newobj.attribution = this.attribution;
+            newobj.notes = this.notes;
             newobj.systemName = this.systemName;
             newobj.ownerURL = this.ownerURL;
             // The license is cloned instead of shared, so editing the copy's license leaves the
@@ -404,6 +413,7 @@ namespace lanbevo
             item = rhs.item;
             ipOwner = rhs.ipOwner;
             attribution = rhs.attribution;
+            notes = rhs.notes;
             systemName = rhs.systemName;
             ownerURL = rhs.ownerURL;
             // The license is copied into the existing object rather than replaced, so anything
@@ -477,6 +487,7 @@ namespace lanbevo
             if (!license.IsEmpty)
                 license.SaveXML(el);
             XMLUtil.AddElementValue(el, "attribution", attribution);
+            XMLUtil.AddElementValue(el, "notes", notes);
             elparent.Add(el);
         }
 
@@ -491,6 +502,7 @@ namespace lanbevo
             OwnerURL = XMLUtil.getElementTextValue(el, "ownerURL");
             license.LoadXMLParent(el);
             Attribution = XMLUtil.getElementTextValue(el, "attribution");
+            Notes = XMLUtil.getElementTextValue(el, "notes");
             return true;
         }
     }

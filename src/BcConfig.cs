@@ -161,21 +161,28 @@ namespace lanbevo
             {
                 this.armyTemplateNames.Add(army.Name);
             }
-            this.unitCategoriesWithEditItem.Clear();
-            foreach (string s in this.unitCategories)
-            {
-                this.unitCategoriesWithEditItem.Add(s);
-            }
             // The edit entry always comes last and exists only in the ...WithEditItem copies, so
             // saving unitCategories or scenarios never writes it. Call Recalc after changing
-            // UnitCategories or Scenarios.
-            this.unitCategoriesWithEditItem.Add("<Edit Categories>");
-            this.scenariosWithEditItem.Clear();
-            foreach (string s in this.scenarios)
+            // UnitCategories or Scenarios. A copy is refilled only when its list changed, as
+            // clearing it empties the selection of the combos bound to it.
+            if (!this.unitCategoriesWithEditItem.SequenceEqual(this.unitCategories.Append("<Edit Categories>")))
             {
-                this.scenariosWithEditItem.Add(s);
+                this.unitCategoriesWithEditItem.Clear();
+                foreach (string s in this.unitCategories)
+                {
+                    this.unitCategoriesWithEditItem.Add(s);
+                }
+                this.unitCategoriesWithEditItem.Add("<Edit Categories>");
             }
-            this.scenariosWithEditItem.Add("<Edit Scenarios>");
+            if (!this.scenariosWithEditItem.SequenceEqual(this.scenarios.Append("<Edit Scenarios>")))
+            {
+                this.scenariosWithEditItem.Clear();
+                foreach (string s in this.scenarios)
+                {
+                    this.scenariosWithEditItem.Add(s);
+                }
+                this.scenariosWithEditItem.Add("<Edit Scenarios>");
+            }
         }
 
         #region army templates

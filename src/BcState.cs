@@ -260,6 +260,7 @@ namespace lanbevo
       }
 
       Position = newPosition;
+      Changed();
 
       EndOfMove();
     }

@@ -28,6 +28,7 @@ namespace lanbevo
             b.Path = new PropertyPath(property);
             b.Mode = BindingMode.TwoWay;
             b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            b.NotifyOnSourceUpdated = true;
             if (validationRule != null)
             {
                 b.ValidationRules.Add(validationRule);

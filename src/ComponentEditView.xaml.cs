@@ -411,7 +411,14 @@ namespace lanbevo
 
         private void buttonFile3_Click(object sender, RoutedEventArgs e)
         {
-
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.DefaultExt = ".xaml";
+            dlg.Filter = "XAML Files (*.xaml)|*.xaml";
+            dlg.CheckFileExists = true;
+            if (dlg.ShowDialog() == true)
+            {
+                workingComponent.XamlCode = File.ReadAllText(dlg.FileName);
+            }
         }
     }
 }

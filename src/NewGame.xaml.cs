@@ -253,11 +253,18 @@ namespace lanbevo
         private void unit_Scenario_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The last scenario item is the edit entry. Clearing the selection keeps it from
-            // showing as the chosen scenario and lets it fire again next time.
+            // showing as the chosen scenario and lets it fire again next time. The scenario is
+            // written only from here, so neither the edit entry nor an emptied selection reaches
+            // the game.
             if (this.unit_Scenario.SelectedIndex == this.unit_Scenario.Items.Count - 1)
             {
                 this.unit_Scenario.SelectedIndex = -1;
                 EditStringListWindow.Edit(this, BcConfig.Instance.Scenarios);
+                this.unit_Scenario.GetBindingExpression(ComboBox.SelectedItemProperty).UpdateTarget();
+            }
+            else if (this.unit_Scenario.SelectedItem != null)
+            {
+                this.unit_Scenario.GetBindingExpression(ComboBox.SelectedItemProperty).UpdateSource();
             }
         }
 

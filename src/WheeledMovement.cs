@@ -62,7 +62,11 @@ namespace lanbevo
                 bool endIsRight = pivotSides[i, 1];
                 BcPosition pivot1 = startIsRight ? right : left;
                 double angle1, straight, angle2;
-                if (!fitWheel(distance, pivot1, endIsRight ? right : left, out angle1, out straight, out angle2)
+                bool fits = fitWheel(distance, pivot1, endIsRight ? right : left, out angle1, out straight, out angle2);
+                // A single half turn about one corner is a pivot to either side.
+                if (fits && straight == 0 && angle2 == 0 && Math.Abs(angle1) > 180 - AngleTolerance)
+                    angle1 = startIsRight ? 180 : -180;
+                if (!fits
                     || !isPivotOnSide(angle1, startIsRight)
                     || !isPivotOnSide(angle2, endIsRight))
                 {

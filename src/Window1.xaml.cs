@@ -281,7 +281,8 @@ namespace lanbevo
             selectedUnitState = null;
             selectedComponentState = null;
             selectedModelState = null;
-            PropertyBox.Visibility = Visibility.Collapsed;
+            reportTextRound = -1;
+            DisplayItemDetails = false;
             MapBorder.Visibility = Visibility.Hidden;
             turnTitleControl.Visibility = Visibility.Hidden;
             zoomSlideControl.Visibility = Visibility.Hidden;
@@ -584,6 +585,8 @@ namespace lanbevo
             MessageBoxResult r = BcMessageBox.Show(this, msg, "Confirmation required", System.Windows.MessageBoxButton.OKCancel);
             if (r == MessageBoxResult.Cancel)
                 return;
+            // The reset clears the round's text, so the boxes are refilled from it.
+            reportTextRound = -1;
             game.ResetActiveRound(andLater);
         }
 
@@ -593,7 +596,7 @@ namespace lanbevo
             LoadComponentExpander(expanderTerrain, this.treeTerrain, BcComponent.eType.Terrain);
             LoadComponentExpander(expanderCounter, this.treeCounters, BcComponent.eType.Counter);
             LoadPropertbox_Unit();
-            PropertyBox.Visibility = Visibility.Visible;
+            DisplayItemDetails = true;
             viewboxPreviewBackground.Background = new SolidColorBrush(game.Table.BaseColor);
             SetExpanderStatusOnRound(true);
         }
@@ -893,6 +896,13 @@ namespace lanbevo
         private bool embeddedInCombo_Loading = false;
         private void combobox_embedded_in_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+        }
+
+        private void PropertyBox_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            // An edit of the selected unit in the property box marks the game modified.
+            if (SelectedUnitState != null)
+                SelectedUnitState.Changed();
         }
 
         private void Prop_unit_IsEmbedded_Click(object sender, RoutedEventArgs e)
@@ -1290,7 +1300,9 @@ namespace lanbevo
 
         private void OnTurnSliderEvent(object sender, RoutedEventArgs e)
         {
-            ChangeActiveRound(turnTitleControl.Turn);
+            // A turn set by UpdateGameControl after the round has changed is not changed again.
+            if (turnTitleControl.Turn != game.ActiveRound)
+                ChangeActiveRound(turnTitleControl.Turn);
         }
 
         private void MenuExecuted_Terrain(Object sender, RoutedEventArgs e)
@@ -1408,7 +1420,7 @@ namespace lanbevo
                 if (doubleClicked)
                     game.PlaceOnTable(unit, false, 0, 0);
             }
-            PropertyBox.Visibility = System.Windows.Visibility.Visible;
+            DisplayItemDetails = true;
         }
 
         private void AddNewComponentToTable()
@@ -1436,7 +1448,7 @@ namespace lanbevo
                 if (tv.SelectedItem != null)
                 {
                     AddNewComponentToTable();
-                    PropertyBox.Visibility = System.Windows.Visibility.Visible;
+                    DisplayItemDetails = true;
                 }
             }
         }
@@ -1467,7 +1479,7 @@ namespace lanbevo
 
         private void buttonClosePropertBox_Click(object sender, RoutedEventArgs e)
         {
-            PropertyBox.Visibility = System.Windows.Visibility.Collapsed;
+            DisplayItemDetails = false;
 
         }
 
@@ -1694,7 +1706,8 @@ namespace lanbevo
                 Properties.Settings.Default.Save();
                 this.LoadUserPrefs(true);
                 this.GameTable.LoadPropertiesFromGame();
-                this.SetGamePreferences();
+                if (game != null)
+                    this.SetGamePreferences();
             }
         }
 
@@ -1735,7 +1748,10 @@ namespace lanbevo
             w.Owner = this;
             Nullable<bool> b = w.ShowDialog();
             if (b.HasValue && b.Value)
+            {
                 game.IpRights = w.IpRights;
+                game.IsDirty = true;
+            }
 
         }
         #endregion
@@ -1781,22 +1797,33 @@ namespace lanbevo
             }
         }
 
+        private int reportTextRound = -1;
+
         private void UpdateReportTextControl()
         {
             if (this.TextEditorBox.Visibility == System.Windows.Visibility.Visible)
             {
                 // Only runs while the panel is visible; a round without text clears all three
-                // boxes so the previous round's text is not shown.
+                // boxes so the previous round's text is not shown. Within the same round only the
+                // log is refreshed, so typed report and notes stay until they are saved.
+                bool sameRound = reportTextRound == game.ActiveRound;
+                reportTextRound = game.ActiveRound;
                 if (game.ActiveState.HasText)
                 {
-                    this.textBoxEditorReport.Text = game.ActiveState.TextReport;
-                    this.textBoxEditorNotes.Text = game.ActiveState.TextNotes;
+                    if (!sameRound)
+                    {
+                        this.textBoxEditorReport.Text = game.ActiveState.TextReport;
+                        this.textBoxEditorNotes.Text = game.ActiveState.TextNotes;
+                    }
                     this.textBoxEditorLog.Text = game.ActiveState.TextLog;
                 }
                 else
                 {
-                    this.textBoxEditorReport.Text = null;
-                    this.textBoxEditorNotes.Text = null;
+                    if (!sameRound)
+                    {
+                        this.textBoxEditorReport.Text = null;
+                        this.textBoxEditorNotes.Text = null;
+                    }
                     this.textBoxEditorLog.Text = null;
                 }
             }

@@ -343,10 +343,17 @@ namespace lanbevo
             if (isClosing) return;
             if (internalSelection) return;
 
+            // The category is written only from here, so neither the edit entry nor an emptied
+            // selection reaches the unit.
             if (unit_Category.SelectedIndex == unit_Category.Items.Count - 1)
             {
                 unit_Category.SelectedIndex = -1;
                 EditStringListWindow.Edit(this, BcConfig.Instance.UnitCategories);
+                unit_Category.GetBindingExpression(System.Windows.Controls.ComboBox.SelectedItemProperty).UpdateTarget();
+            }
+            else if (unit_Category.SelectedItem != null)
+            {
+                unit_Category.GetBindingExpression(System.Windows.Controls.ComboBox.SelectedItemProperty).UpdateSource();
             }
         }
 

@@ -57,6 +57,16 @@ namespace lanbevo.Tests
             Assert.True((degrees > 0 ? wheel.Res_LstartPos : wheel.Res_RstartPos).Y > 1);
         }
 
+        [Theory]
+        [InlineData(180, "right")]
+        [InlineData(-180, "left")]
+        public void AHalfTurnIsAWheelAboutTheFrontCornerOnEitherSide(double degrees, string side)
+        {
+            string log = RefreshLog(Wheel(Start, degrees), out BcUnitState unit);
+            Assert.EndsWith(": Moved 12.6 inches (wheeled 180 degrees " + side + "). " + Environment.NewLine, log);
+            Assert.Equal(degrees > 0, unit.WheeledMove.PivotStartIsRight);
+        }
+
         [Fact]
         public void AWheelSplitsIntoPivotsAboutFrontCornersAndAStraightMoveForward()
         {
