@@ -165,23 +165,20 @@ namespace lanbevo
             // saving unitCategories or scenarios never writes it. Call Recalc after changing
             // UnitCategories or Scenarios. A copy is refilled only when its list changed, as
             // clearing it empties the selection of the combos bound to it.
-            if (!this.unitCategoriesWithEditItem.SequenceEqual(this.unitCategories.Append("<Edit Categories>")))
+            RefillWithEditItem(this.unitCategoriesWithEditItem, this.unitCategories, "<Edit Categories>");
+            RefillWithEditItem(this.scenariosWithEditItem, this.scenarios, "<Edit Scenarios>");
+        }
+
+        private static void RefillWithEditItem(ObservableCollection<string> withEditItem, ObservableCollection<string> list, string editItem)
+        {
+            if (!withEditItem.SequenceEqual(list.Append(editItem)))
             {
-                this.unitCategoriesWithEditItem.Clear();
-                foreach (string s in this.unitCategories)
+                withEditItem.Clear();
+                foreach (string s in list)
                 {
-                    this.unitCategoriesWithEditItem.Add(s);
+                    withEditItem.Add(s);
                 }
-                this.unitCategoriesWithEditItem.Add("<Edit Categories>");
-            }
-            if (!this.scenariosWithEditItem.SequenceEqual(this.scenarios.Append("<Edit Scenarios>")))
-            {
-                this.scenariosWithEditItem.Clear();
-                foreach (string s in this.scenarios)
-                {
-                    this.scenariosWithEditItem.Add(s);
-                }
-                this.scenariosWithEditItem.Add("<Edit Scenarios>");
+                withEditItem.Add(editItem);
             }
         }
 

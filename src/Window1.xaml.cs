@@ -1806,26 +1806,13 @@ namespace lanbevo
                 // Only runs while the panel is visible; a round without text clears all three
                 // boxes so the previous round's text is not shown. Within the same round only the
                 // log is refreshed, so typed report and notes stay until they are saved.
-                bool sameRound = reportTextRound == game.ActiveRound;
-                reportTextRound = game.ActiveRound;
-                if (game.ActiveState.HasText)
+                if (reportTextRound != game.ActiveRound)
                 {
-                    if (!sameRound)
-                    {
-                        this.textBoxEditorReport.Text = game.ActiveState.TextReport;
-                        this.textBoxEditorNotes.Text = game.ActiveState.TextNotes;
-                    }
-                    this.textBoxEditorLog.Text = game.ActiveState.TextLog;
+                    this.textBoxEditorReport.Text = game.ActiveState.TextReport;
+                    this.textBoxEditorNotes.Text = game.ActiveState.TextNotes;
+                    reportTextRound = game.ActiveRound;
                 }
-                else
-                {
-                    if (!sameRound)
-                    {
-                        this.textBoxEditorReport.Text = null;
-                        this.textBoxEditorNotes.Text = null;
-                    }
-                    this.textBoxEditorLog.Text = null;
-                }
+                this.textBoxEditorLog.Text = game.ActiveState.TextLog;
             }
         }
 
