@@ -389,6 +389,7 @@ namespace lanbevo {
 			if (itemMoved) {
 				itemBeingMoved.PositionChanged();
 				game.IsDirty = true;
+				game.ActiveState.IsClone = false;
 			}
 			return (true);
 		}
