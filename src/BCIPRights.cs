@@ -326,9 +326,9 @@ namespace lanbevo
 
         public void LoadXML(XElement elparent)
         {
-            // Only rights are cleared first; licences read here are appended to any already held.
-            // Items whose LoadXML returns false are skipped.
+            // Rights and licences are cleared first. Items whose LoadXML returns false are skipped.
             rights.Clear();
+            licenses.Clear();
             XElement el = XMLUtil.getElement(elparent, "iprights");
             // A missing iprights element leaves the set with no rights.
             if (el != null)

@@ -241,6 +241,7 @@ namespace lanbevo
             // this relationship isn't cloned
             clone.army = army;      // warning: bclog has pointers to up the states (you can see this happening in Debug) - the kruft of one log can persist! 
             clone.game = game;
+            clone.armyId = armyId;
             //
             // units are cloned
 		    clone.units = new List<BcUnitState>();

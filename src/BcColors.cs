@@ -116,6 +116,10 @@ public class BcColorsSymbol : BcNotifyable
       {
         guid = component.CGuid;
         Recolor = component.Recolor;
+        // the cached size and image belong to the old component
+        sdimension.Zero();
+        bitmapSetup = false;
+        bitmapImage = null;
       }
       NotifyPropertyChanged("Component");
     }
@@ -277,7 +281,7 @@ public class BcColorsSymbol : BcNotifyable
         // Set before the attempt, so an empty path or a failed load is not retried. Later calls
         // only report whether a bitmap is held.
         bitmapSetup = true;
-        string fullname = component.AbsImageFilePath;
+        string fullname = Component.AbsImageFilePath;
         if (fullname == null || fullname.Length == 0)
         {
           bitmapImage = null;

@@ -210,9 +210,18 @@ namespace lanbevo
                 {
                     throw new Exception("Could not find army template: " + name);
                 }
-                // The file is removed before the list entry, so if Delete throws, the template
-                // stays listed.
-                File.Delete(army.TemplateFilePath);
+                // The file is changed before the list entry is removed, so if that throws, the
+                // template stays listed. The other templates and sections of the file are kept.
+                XDocument xdoc = File.Exists(army.TemplateFilePath) ? XDocument.Load(army.TemplateFilePath) : new XDocument(new XElement("battchron"));
+                xdoc.Root.Elements("armytemplates").Elements("army").Where(el => XMLUtil.getElementTextValue(el, "name") == name).Remove();
+                if (xdoc.Root.Elements().Any(el => el.Name != "metadata" && (el.Name != "armytemplates" || el.HasElements)))
+                {
+                    xdoc.Save(army.TemplateFilePath);
+                }
+                else
+                {
+                    File.Delete(army.TemplateFilePath);
+                }
                 this.armyTemplates.Remove(army);
 
                 String msg = "Deleted army template: " + name;
@@ -332,12 +341,23 @@ namespace lanbevo
                     new XAttribute("purpose","config"))
             });
 
-            // parent element for the army
+            // parent element for the army and the other templates loaded from the same file
             XElement elroot = new XElement("armytemplates");
+            foreach (BcArmy other in this.armyTemplates)
+            {
+                if (other != army && other.TemplateFilePath == army.TemplateFilePath)
+                {
+                    other.SaveXML(elroot);
+                }
+            }
             // army
             army.SaveXML(elroot);
-            // save the root element to the xdoc
+            // save the root element to the xdoc, with the file's other sections
             xdoc.Root.Add(elroot);
+            if (File.Exists(army.TemplateFilePath))
+            {
+                xdoc.Root.Add(XDocument.Load(army.TemplateFilePath).Root.Elements().Where(el => el.Name != "metadata" && el.Name != "armytemplates"));
+            }
 
             // save the xdoc to file
             xdoc.Save(army.TemplateFilePath);

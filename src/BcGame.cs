@@ -114,9 +114,9 @@ namespace lanbevo
                 numTurns = value;
                 IsDirty = true;
 
-                if (activeRound > (numTurns * ROUNDS_PER_TURN + FIRST_TURN))
+                if (activeRound >= (numTurns * ROUNDS_PER_TURN + FIRST_TURN))
                 {
-                    activeRound = numTurns * ROUNDS_PER_TURN;
+                    activeRound = numTurns * ROUNDS_PER_TURN + FIRST_TURN - 1;
                 }
             }
         }
@@ -359,6 +359,7 @@ namespace lanbevo
                     stateText = null;
                 }
                 IsDirty = true;
+                return true;
             }
             return false;
         }
@@ -449,6 +450,7 @@ namespace lanbevo
         {
             table = (BcTable)rhs.table.Clone();
             terrain = rhs.terrain.Clone();
+            terrain.Game = this;
             terrain.Game = this;
         }
 
@@ -920,6 +922,7 @@ namespace lanbevo
             {
                 IsDirty = true;
                 RaiseGameStatusEvent(GameStatusEventArgs.eGameEvent.ActiveRoundDecreased);
+                return true;
             }
             return false;
         }
@@ -934,6 +937,7 @@ namespace lanbevo
             if (ActiveState.ReformSelectedUnit(unit))
             {
                 IsDirty = true;
+                return true;
             }
             return false;
         }

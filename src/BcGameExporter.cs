@@ -1137,10 +1137,10 @@ namespace lanbevo
             XElement el_div = Div("bc_unit_title");
             elu.Add(el_div);
             XElement el_label = Tag("span", "bc_unit_label");
-            el_label.Add(XMLUtil.htmlEntityEncode(unit.IndexedLabel));
+            el_label.Add(unit.IndexedLabel);
             el_div.Add(el_label);
             XElement el = Tag("span", "bc_unit_title_text");
-            el.Add(XMLUtil.htmlEntityEncode(unit.NumberOfDisplayName));
+            el.Add(unit.NumberOfDisplayName);
             el_div.Add(el);
 
             // specials
@@ -1396,7 +1396,7 @@ namespace lanbevo
         private XElement DivWithText(string className, string content)
         {
             XElement el = Tag("div", className);
-            el.Add(XMLUtil.htmlEntityEncode(content));
+            el.Add(content);
             return el;
         }
         /// <summary>
@@ -1406,7 +1406,7 @@ namespace lanbevo
         private XElement DivWithTextAddLineBreaks(string className, string content)
         {
             XElement el = Tag("div", className);
-            string s = XMLUtil.htmlEntityEncode(content);
+            string s = content;
 
             // With Multiline, ".*$" matches each line and also an empty match at each line end, so
             // the content is split into one <p> per match, including empty ones.

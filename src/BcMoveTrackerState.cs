@@ -68,7 +68,7 @@ namespace lanbevo
         {
             // Makes previous equal to current, so no arrow shows until the position changes again.
             prevPosition = Position;
-            hasMoved = false;
+            HasMoved = false;
         }
         protected void CloneTrackerBase(BcMoveTrackerState s)
         {

@@ -297,8 +297,12 @@ namespace lanbevo
                     DirectoryInfo[] subDirInfos = dirInfo.GetDirectories();
                     foreach (DirectoryInfo subDirInf in subDirInfos)
                     {
-                        if (!BcPathManager.ListFilesInLocations(subDirInf.FullName, ref fileList, searchSubDirs, filter, stripBasePath))
+                        // the subfolder's files are stripped of this base path, not their own
+                        int first = fileList.Count;
+                        if (!BcPathManager.ListFilesInLocations(subDirInf.FullName, ref fileList, searchSubDirs, filter, false))
                             result = false;
+                        for (int i = first; stripBasePath && i < fileList.Count; i++)
+                            fileList[i] = BcCommonUtils.RemoveBasePath(fileList[i], location);
                     }
                 }
             }

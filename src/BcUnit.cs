@@ -254,7 +254,7 @@ namespace lanbevo {
             BcUnit other = (BcUnit)Clone();
 
             //Unit indexes have to be assigned at the army level
-            this.duplicateIndex = 0;
+            other.duplicateIndex = 0;
 
             other.uniqueID = getNextUniqueID();//Needs a unique ID to resolve the parentage reference
 

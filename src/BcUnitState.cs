@@ -1331,7 +1331,7 @@ namespace lanbevo
                 else
                 {
                     // calculate the new relative position
-                    relativePosition =  position.CalcRelativePosition(embeddedInUnitState.Position);
+                    relativePosition =  value.CalcRelativePosition(embeddedInUnitState.Position);
                 }
             }
         }

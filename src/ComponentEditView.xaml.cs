@@ -388,6 +388,8 @@ namespace lanbevo
                         }
                         else
                         {
+                            borderPreview.Width = Double.NaN;
+                            borderPreview.Height = Double.NaN;
                             return;
                         }
                         encoder.Frames.Add(BitmapFrame.Create(bmp));

@@ -192,8 +192,8 @@ namespace lanbevo
 
 				try
 				{
-					// Each file goes to the archive root. A zip failure is only written to stderr;
-					// the working files are still deleted and the zip path still goes to the
+					// Each file goes to the archive root. A zip failure is logged and rethrown to
+					// the outer catch, which shows the message and skips the deletes and the
 					// clipboard.
 					using (ZipFile zip = new ZipFile())
 					{
@@ -219,7 +219,8 @@ namespace lanbevo
 				}
 				catch (System.Exception ex1)
 				{
-					System.Console.Error.WriteLine("exception: " + ex1);
+					BcLogger.Instance.Log(BcLogger.LogEntryType.Error, ex1, "Error occured creating zip file");
+					throw new Exception("Error occured creating zip file");
 				}
 
 				System.IO.File.Delete(gameFilePath);

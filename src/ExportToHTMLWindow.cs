@@ -244,6 +244,7 @@ namespace lanbevo
       }
       catch (Exception ex)
       {
+        buttonExport.IsEnabled = true;
         buttonCancel.IsEnabled = true;
         // The exporter is handed zoomBox and may resize it or change its zoom mode, so every exit
         // restores the size captured at construction and refits the preview.
@@ -282,6 +283,7 @@ namespace lanbevo
       }
        catch (Exception ex)
        {
+         buttonExport.IsEnabled = true;
          buttonCancel.IsEnabled = true;
          zoomBox.Width = origW;
          zoomBox.Height = origH;

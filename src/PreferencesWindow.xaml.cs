@@ -285,6 +285,8 @@ namespace lanbevo
             {
                 workingDisplayProfileSet = new BcDisplayProfileSet();
                 workingDisplayProfileSet.CopyZoomLevelThresholds(BcConfig.Instance.VisualDisplayProfile);
+                workingDisplayProfileSet.ShadowEffect_Model = BcConfig.Instance.VisualDisplayProfile.ShadowEffect_Model;
+                workingDisplayProfileSet.ShadowEffect_Terrain = BcConfig.Instance.VisualDisplayProfile.ShadowEffect_Terrain;
 
                 yourName = Properties.Settings.Default.YourName;
                 yourURL = Properties.Settings.Default.YourURL;

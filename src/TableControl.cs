@@ -597,7 +597,7 @@ namespace lanbevo {
 			// With the Turn mapping held, the press acts on the already selected item wherever it
 			// lands, not on the item under the pointer.
 			Boolean turnBool = MouseMoveOperationFromKeys() == eMouseMoveOperation.Turn;
-			BcState itemState = game.SelectedStateStore;
+			BcState itemState = game?.SelectedStateStore;
 			Boolean itemToPlaceOnTable = ItemToPlaceOnTable();
 			VisualGameItem mouseItemUnderTheMouse = HitTest(point);
 			if (!itemToPlaceOnTable && mouseItemUnderTheMouse != null && mouseItemUnderTheMouse.SelectionEnabled && !turnBool) {
@@ -628,7 +628,7 @@ namespace lanbevo {
 				ShowPlacedHint(itemState);
 			} else {
 				// A click on empty table with nothing to place clears the selection.
-				game.SelectGameItem(null);
+				game?.SelectGameItem(null);
 			}
 
 			base.OnMouseDown(e);
@@ -669,7 +669,7 @@ namespace lanbevo {
 		protected override void OnMouseUp(MouseButtonEventArgs e) {
 			Point point = e.GetPosition(this);
 			if (itemBeingMoved != null) e.Handled = EndItemMove(point);
-			base.OnMouseDown(e);
+			base.OnMouseUp(e);
 		}
 
 
@@ -1335,7 +1335,7 @@ namespace lanbevo {
 
 			// Terrain can be selected only in round 0; counters only from round 1.
 			Boolean terrainSelectable = (game.ActiveRound == 0);
-			Boolean itemsMovementEnabled = !game.ActiveState.IsLocked;
+			Boolean itemsMovementEnabled = game.ActiveState == null || !game.ActiveState.IsLocked;
 
 			// Walking backwards lets RemoveAt run without skipping the next entry.
 			for (idx = n - 1; idx >= 0; idx--) {
@@ -1379,6 +1379,7 @@ namespace lanbevo {
 					counterMoveable = visComponents[idx].Component.IsInBox;
 					if (!counterMoveable) counterMoveable = !compList.IsInList(visComponents[idx].Component);
 					if (counterMoveable) {
+						visComponents[idx].Unlink();
 						Children.Remove(visComponents[idx]);
 						visComponents.RemoveAt(idx);
 					} else {

@@ -227,6 +227,9 @@ namespace lanbevo
             TurnTitleControl tTC = d as TurnTitleControl;
             if (tTC != null)
             {
+                // if masters change, then changed slave bars
+                if (iV > tTC.MaxTurn)
+                    tTC.MaxTurn = iV;
                 // make low bar match master min
                 if (iV > tTC.ActiveMaxTurn)
                     tTC.ActiveMaxTurn = iV;
@@ -234,9 +237,6 @@ namespace lanbevo
                 // a max below it.
                 if (iV > tTC.ActiveMinTurn)
                     tTC.ActiveMinTurn = iV;
-                // if masters change, then changed slave bars
-                if (iV > tTC.MaxTurn)
-                    tTC.MaxTurn = iV;
                 // if master change, but slave falls behind it, change it to match
                 if (tTC.Turn < iV)
                 {
@@ -257,14 +257,14 @@ namespace lanbevo
             TurnTitleControl tTC = d as TurnTitleControl;
             if (tTC != null)
             {
+                // if masters change, then changed slave bars
+                if (iV < tTC.MinTurn)
+                    tTC.MinTurn = iV;
                 // make high bar match master max
                 if (iV < tTC.ActiveMaxTurn)
                     tTC.ActiveMaxTurn = iV;
                 if (iV < tTC.ActiveMinTurn)
                     tTC.ActiveMinTurn = iV;
-                // if masters change, then changed slave bars
-                if (iV < tTC.MinTurn)
-                    tTC.MinTurn = iV;
                 // if master change, but slave falls behind it, change it to match
                 if (tTC.Turn > iV)
                 {
@@ -462,6 +462,8 @@ namespace lanbevo
         }
         private void SetUpTimer()
         {
+            if (dispatcherTimer != null)
+                dispatcherTimer.Stop();
             dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);

@@ -143,6 +143,8 @@ namespace lanbevo
             UnitIconCustomControl e1 = d as UnitIconCustomControl;
             if (e1 != null)
             {
+                if (e.OldValue != null)
+                    ((BcColors)e.OldValue).PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(e1.workingColors_PropertyChanged);
                 e1.SetUnitColors();
             }
         }

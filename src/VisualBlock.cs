@@ -371,6 +371,7 @@ namespace lanbevo
             borderWidth = currentBorderWidth();       // need this in the below
             // Cleared so a deselected item does not keep the last selection outline.
             selectionGeometry = null;           // make sure it's regenerated
+            imageYOverspill = 0;                // the symbols drawn below raise it again
             // if is invisible - just draw the move arrow and the outside label (don't draw the base, symbol, label, shadow or select)
             if (isInvisible())
             {
@@ -645,7 +646,7 @@ namespace lanbevo
             }
             //bounding rectangle
             // make another second rectangle that's exactly the size we need for locked positions/ hit testing etc.
-            this.boundingRectangle = new Rect(p.X - ellipseRX - hBorderWidth, p.Y - ellipseRY - hBorderWidth, (2 * ellipseRX - borderWidth) > 0 ?(2 * ellipseRX - borderWidth) : 0,(2 * ellipseRY - borderWidth) > 0 ? (2 * ellipseRY - borderWidth) : 0 );
+            this.boundingRectangle = new Rect(p.X - ellipseRX + hBorderWidth, p.Y - ellipseRY + hBorderWidth, (2 * ellipseRX - borderWidth) > 0 ?(2 * ellipseRX - borderWidth) : 0,(2 * ellipseRY - borderWidth) > 0 ? (2 * ellipseRY - borderWidth) : 0 );
         }
 
         // make second geometry - the new way
@@ -913,7 +914,7 @@ namespace lanbevo
                     drawRect = new Rect(centreX - size.CX + this.colors.Symbols[index].OffsetX, centreY - size.CY + this.colors.Symbols[index].OffsetY, size.X, size.Y);
                     // Example: a 120-high image on a 76-high area with no offset spills (120 - 76)
                     // / 2 = 22 above and below. This value moves the outside label down.
-                    imageYOverspill = (size.Y - (double)boundingRectangle.Height) / 2 + this.colors.Symbols[index].OffsetY;                                 // calculate the overspill on top and bottom
+                    imageYOverspill = Math.Max(imageYOverspill, (size.Y - (double)boundingRectangle.Height) / 2 + this.colors.Symbols[index].OffsetY);                                 // calculate the overspill on top and bottom
                     if (imageYOverspill < 0)
                     {
                         imageYOverspill = 0;
@@ -931,13 +932,11 @@ namespace lanbevo
                     // Placed directly above the front decoration, with the full base width, and
                     // its height follows the aspect ratio.
                     drawRect = new Rect(padding.Left, padding.Top - this.frontDecorationHeight - symbolY, symbolX, symbolY);
-                    imageYOverspill = 0;
                 }
                 else
                 {
                     // Any other fill mode stretches the symbol over the inner area.
                     drawRect = boundingRectangle;
-                    imageYOverspill = 0;
                 }
 
                 /* Draw the image/vector */
@@ -1245,7 +1244,7 @@ namespace lanbevo
                     ft.TextAlignment = TextAlignment.Left;
                     // Turned 270°, the text runs upward from this point, so the start is moved
                     // down by the text width to keep the label below the base.
-                    locPoint = new Point(dimension.CX - ft.Height / 2, padding.Top + unitDimension.Y + textTypeOffset + ft.Width);        // bottom/centre of object
+                    locPoint = new Point(dimension.CX + this.labelOffset.X - ft.Height / 2, padding.Top + unitDimension.Y + textTypeOffset + ft.Width);        // bottom/centre of object
                     rt = new RotateTransform();
                     rt.Angle = 270;
                     rt.CenterX = locPoint.X;

@@ -508,8 +508,8 @@ namespace lanbevo
                     ems = 1;
                 }
 
-                // Cached until a game event clears it, so variable labels only re-read the game
-                // state when it changes.
+                // Cached until a game event or Update clears it, so variable labels only re-read
+                // the game state when it changes.
                 if (labelText == null)
                 {
                     labelText = component.DisplayText;

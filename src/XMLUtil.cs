@@ -392,8 +392,8 @@ namespace lanbevo
         {
             if (value != null && value.Length > 0)
             {
-                // The text is escaped here, and XElement escapes it again when it is written.
-                f.Add(new XElement(name, htmlEntityEncode(value)));
+                // XElement escapes the text when it is written.
+                f.Add(new XElement(name, value));
             }
         }
 

@@ -695,7 +695,7 @@ namespace lanbevo
             }
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return _mainSecret.Secret;
         }
