@@ -201,8 +201,7 @@ namespace lanbevo
                 {
                     return title;
                 }
-                var rv = armyA.Name + " vs. " + armyB.Name;
-                return rv;
+                return armyA.Name + " vs. " + armyB.Name;
             }
         }
 
@@ -451,7 +450,6 @@ namespace lanbevo
             table = (BcTable)rhs.table.Clone();
             terrain = rhs.terrain.Clone();
             terrain.Game = this;
-            terrain.Game = this;
         }
 
         /// <summary>
@@ -510,7 +508,7 @@ namespace lanbevo
             {
                 return "Terrain";
             }
-            else if (n == 1)
+            else if (n == BcGame.DEPLOYMENT_ROUND)
             {
                 return "Deployment";
             }

@@ -453,21 +453,21 @@ namespace lanbevo
             {
                 ratio = 1;
             }
-            double z = mapDimWide * ratio;
+            double exactLength = mapDimWide * ratio;
             // The cast truncates, so 426.67 becomes 426. The floor of 10 guards very flat tables.
-            int mw = (int)z;
-            if (mw < 10)
+            int mapLength = (int)exactLength;
+            if (mapLength < 10)
             {
-                mw = 10;
+                mapLength = 10;
             }
-            MapDimLength = mw;
-            z = mapDimWideEx * ratio;
-            mw = (int)z;
-            if (mw < 10)
+            MapDimLength = mapLength;
+            exactLength = mapDimWideEx * ratio;
+            mapLength = (int)exactLength;
+            if (mapLength < 10)
             {
-                mw = 10;
+                mapLength = 10;
             }
-            MapDimLengthEx = mw;
+            MapDimLengthEx = mapLength;
         }
     }
 }

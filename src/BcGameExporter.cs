@@ -209,20 +209,20 @@ namespace lanbevo
                     next_state = eFSAState.CreateImage;
                     // Each image set and the report pass walk the rounds from 1 upward, so the
                     // round is rewound before each one.
-                    gameParams.Game.ActiveRound = 1;
+                    gameParams.Game.ActiveRound = BcGame.DEPLOYMENT_ROUND;
                     setupImageMode(gameParams.MapDimWide, gameParams.MapDimLength);
                     break;
 
                 case eFSAPhase.SecondImageSet:
                     next_state = eFSAState.CreateImage;
-                    gameParams.Game.ActiveRound = 1;
+                    gameParams.Game.ActiveRound = BcGame.DEPLOYMENT_ROUND;
                     setupImageMode(gameParams.MapDimWideEx, gameParams.MapDimLengthEx);
                     break;
 
                 case eFSAPhase.ReportFile:
                     // The report pass begins with no image setup; it only reads the links recorded
                     // in exportTurnImages during the image sets.
-                    gameParams.Game.ActiveRound = 1;
+                    gameParams.Game.ActiveRound = BcGame.DEPLOYMENT_ROUND;
                     next_state = eFSAState.Header;
                     break;
             }
@@ -1406,18 +1406,15 @@ namespace lanbevo
         private XElement DivWithTextAddLineBreaks(string className, string content)
         {
             XElement el = Tag("div", className);
-            string s = content;
 
             // With Multiline, ".*$" matches each line and also an empty match at each line end, so
             // the content is split into one <p> per match, including empty ones.
-            MatchCollection mc = Regex.Matches(s, ".*$", RegexOptions.Multiline);
-            int count = 0;
+            MatchCollection mc = Regex.Matches(content, ".*$", RegexOptions.Multiline);
             foreach (Match m in mc)
             {
                 XElement el_p = Tag("p");
                 el_p.Add(new XText(m.Value));
                 el.Add(el_p);
-                count++;
             }
 
             return el;

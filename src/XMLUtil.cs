@@ -145,9 +145,7 @@ namespace lanbevo
 
         public static string getValue(XElement f)
         {
-            string s = null;
-            s = f.Value;
-            return s;
+            return f.Value;
         }
 
         public static DateTime getDateTimeValue(XElement f)
@@ -380,8 +378,7 @@ namespace lanbevo
 
         public static XElement getElement(XElement f, string name)
         {
-            XElement e = f.Element(name);
-            return e;
+            return f.Element(name);
         }
 
         /// <summary>

@@ -22,12 +22,11 @@ namespace lanbevo
         public override ValidationResult Validate(object value,
             System.Globalization.CultureInfo cultureInfo)
         {
-            DateTime tc;
-            tc = new DateTime();
-            string val = (string)value;
+            DateTime dt;
+            dt = new DateTime();
 
             // Attempt conversion
-            if (!DateTime.TryParse((string)value, out tc))
+            if (!DateTime.TryParse((string)value, out dt))
                 return new ValidationResult(false, "Not a valid date.");
 
             // Valid date time
@@ -43,7 +42,7 @@ namespace lanbevo
             var str = (string)value;
             try
             {
-                var u = new Uri(str);
+                new Uri(str);
                 return new ValidationResult(true, null);
             }
             catch
@@ -376,8 +375,7 @@ namespace lanbevo
 
         public object Clone()
         {
-            BcSecret ret = new BcSecret(this);
-            return ret;
+            return new BcSecret(this);
         }
 
         public void Clear()
@@ -674,8 +672,7 @@ namespace lanbevo
 
         public object Clone()
         {
-            BcSecrets ret = new BcSecrets(this);
-            return ret;
+            return new BcSecrets(this);
         }
 
         public void Clear()
@@ -720,8 +717,8 @@ namespace lanbevo
             XElement elThis = el.Element("notes");
             if (elThis != null)
             {
-                var coll1 = elThis.Elements("note");
-                foreach (XElement subel in coll1)
+                var noteElements = elThis.Elements("note");
+                foreach (XElement subel in noteElements)
                     MainSecret.LoadXML(subel);
 
             }
