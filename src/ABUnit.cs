@@ -356,12 +356,12 @@ namespace lanbevo
                 {
                     case BcArmyBuilder.eGameType.WH40K:
                         //Helped by "Heavy Support: "
-                        string helpedBy = Category + ":";
+                        string categoryPrefix = Category + ":";
                         // This is a prefix test only: the category must appear at the very start
                         // of the name to be removed.
-                        if(0 == String.Compare(helpedBy, 0, SquadName, 0, helpedBy.Length, true))
+                        if(0 == String.Compare(categoryPrefix, 0, SquadName, 0, categoryPrefix.Length, true))
                         {
-                            SquadName = SquadName.Substring(helpedBy.Length).Trim();
+                            SquadName = SquadName.Substring(categoryPrefix.Length).Trim();
                         }
                         break;
                 }
@@ -381,9 +381,6 @@ namespace lanbevo
         {
             ABUnit unit = new ABUnit();
             unit.GameType = GameType;
-            string linkName = XMLUtil.getStringAttribute(el, "name", null);
-            int linkPoints = (int)XMLUtil.getDoubleAttribute(el, "costvalue", 0);
-            string linkCategory = XMLUtil.getStringAttribute(el, "category", null);
 
             //rememeber this detail if this is bundled in a SQUAD object
             unit.SquadName = XMLUtil.getStringAttribute(el, "name", null);

@@ -390,11 +390,11 @@ namespace lanbevo
             }
         }
 
-        public BcUnit UnitFromUniqueID(int index)
+        public BcUnit UnitFromUniqueID(int id)
         {
             foreach(BcUnit unit in units)
             {
-                if (unit.UniqueID == index)
+                if (unit.UniqueID == id)
                 {
                     return unit;
                 }

@@ -94,11 +94,11 @@ namespace lanbevo
 		    {
 			    // does this unit have a state in the old list?
                 BcUnitState unitState = null;
-			    foreach(BcUnitState uis2 in oldUnitStates) 
+			    foreach(BcUnitState oldUnitState in oldUnitStates) 
 			    {
-                    if (uis2.UnitUniqueID == unit.UniqueID)
+                    if (oldUnitState.UnitUniqueID == unit.UniqueID)
 				    {
-                        unitState = uis2;
+                        unitState = oldUnitState;
                         unitState.Game = game;
                         unitState.UpdateStates(unit, updateProperties);
                         break;
@@ -160,7 +160,7 @@ namespace lanbevo
 	    public void RelinkStates() 
 	    {
             bool needReset;
-            BcUnitState embedded;
+            BcUnitState embeddedIn;
             foreach (BcUnitState unit in units) 
 	        {
                 needReset = true;
@@ -168,11 +168,11 @@ namespace lanbevo
                 // clears the link, so a state never points at a unit that has gone.
                 if (unit.EmbeddedInUnitUniqueID > -1)
                 {
-                    embedded = (BcUnitState) GetUnitStateWithUniqueID(unit.EmbeddedInUnitUniqueID);
-                    if (embedded != null)
+                    embeddedIn = (BcUnitState) GetUnitStateWithUniqueID(unit.EmbeddedInUnitUniqueID);
+                    if (embeddedIn != null)
                     {
                         needReset = false;
-                        unit.SetEmbeddedInUnitState(embedded);
+                        unit.SetEmbeddedInUnitState(embeddedIn);
                     }
                 }
                 if (needReset)
@@ -245,12 +245,12 @@ namespace lanbevo
             //
             // units are cloned
 		    clone.units = new List<BcUnitState>();
-            BcUnitState clone2;
+            BcUnitState unitStateClone;
 		    foreach(BcUnitState unit in units) 
 		    {
-                clone2 = (BcUnitState)unit.Clone();
-                clone2.ArmyState = clone;
-                clone.units.Add(clone2);
+                unitStateClone = (BcUnitState)unit.Clone();
+                unitStateClone.ArmyState = clone;
+                clone.units.Add(unitStateClone);
 		    }
             // The cloned states still point at units from the source, so the links are rebuilt
             // inside the clone.

@@ -63,8 +63,7 @@ namespace lanbevo
             get
             {
                 // Drawing one level above the unit keeps models on top of the unit's own outline.
-                int z = unitState.ZLevel + 1;   // model zlevel = 1 + unit zlevel
-                return z;
+                return unitState.ZLevel + 1;   // model zlevel = 1 + unit zlevel
             }
         }
         public BcUnitState UnitState

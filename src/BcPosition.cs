@@ -175,11 +175,11 @@ namespace lanbevo
 			return Math.Round(v, 6, MidpointRounding.ToEven);
 		}
 
-		public static double NormalizeAngle(double angle1)
+		public static double NormalizeAngle(double angle)
 		{
 			// The C# % operator keeps the sign of the dividend, so negative results need +360. For
 			// example, -90 becomes 270 and 720 becomes 0. The result is in [0, 360).
-			double rc = angle1 % 360;
+			double rc = angle % 360;
 			if (rc < 0)
 			{
 				rc += 360;
@@ -187,11 +187,11 @@ namespace lanbevo
 			return rc;
 		}
 
-		public static double DirectionalAngle(double angle1)
+		public static double DirectionalAngle(double angle)
 		{
 			// The result is in [-180, 180]: 270 becomes -90, -270 becomes 90, and ±180 keep their
 			// sign.
-			double rc = angle1 % 360;
+			double rc = angle % 360;
 			if (rc < -180)
 			{
 				rc += 360;
@@ -202,11 +202,11 @@ namespace lanbevo
 			}
 			if (rc >=360)
 			{
-				rc = angle1 - 360;
+				rc = angle - 360;
 			}
 			else if (rc <=-360)
 			{
-				rc = angle1 +360;
+				rc = angle +360;
 			}
 			return rc;
 		}

@@ -102,13 +102,13 @@ namespace lanbevo
                 {
                     label = null;
                 }
-                else if (value.Length <= 5)
+                else if (value.Length <= BcUnit.MAXLABELLENGTH)
                 {
                     label = value;
                 }
                 else
                 {
-                    label = value.Substring(0, 5);
+                    label = value.Substring(0, BcUnit.MAXLABELLENGTH);
                 }
                 NotifyPropertyChanged();
             }

@@ -521,7 +521,7 @@ namespace lanbevo
         {
             if (null == prev)
                 return null;
-            bool dist_normal = false;
+            bool dist_shown = false;
             StringBuilder sb = new StringBuilder();
             string movePrefix = "Moved ";
             if (IsInCombat)
@@ -571,11 +571,11 @@ namespace lanbevo
             }
             else if (Position.onTable)
             {
-                sb.Append(LogMoveDistance(options, prev, movePrefix, out dist_normal));
+                sb.Append(LogMoveDistance(options, prev, movePrefix, out dist_shown));
             }
 
             // "Routed." appears only when no move distance was printed.
-            if (!dist_normal)
+            if (!dist_shown)
             {
                 if (IsRouted)
                 {
@@ -634,14 +634,14 @@ namespace lanbevo
             
             if( !distance.IsZero )
             {
-                bool seenZeroCoords = true;
+                bool logTurn = true;
                 if(!distance.IsZeroCoords)
                 {
                     movedistshown = true;
                     bool nonWheelMove = true;
                     if ((options.WheelMovesEnabled) && IsWheelMover)
                     {
-                        seenZeroCoords = false;
+                        logTurn = false;
                         WheeledMove = new WheeledMovement();
                         if (WheeledMove.LogWheeledMove(ref sb, distance, dimension, movePrefix))
                         {                       
@@ -655,7 +655,7 @@ namespace lanbevo
                     }
                     if (nonWheelMove)
                     {
-                        seenZeroCoords = true;
+                        logTurn = true;
                         sb.AppendFormat("{0}{1:0.0} inches. ", movePrefix, distance.Pythag());
                     }
                 }
@@ -663,7 +663,7 @@ namespace lanbevo
                 
                 if( 0 != distance.A )
                 {
-                    if (seenZeroCoords)
+                    if (logTurn)
                     {
                         // description IWSBoH 53
                         if (distance.A > 180)
@@ -870,7 +870,7 @@ namespace lanbevo
         }
 
         /// <summary>
-        /// destroy_count holds the number of living models. Surplus living models are destroyed
+        /// alive_count holds the number of living models. Surplus living models are destroyed
         /// from the end of the list and marked positioned. Missing ones are revived from the front,
         /// and then every model is unpositioned so the whole block is laid out again. Example: 10
         /// living with numModels 7 destroys the last 3 living.
@@ -881,19 +881,19 @@ namespace lanbevo
             GameStatusEventArgs.eGameEvent result = GameStatusEventArgs.eGameEvent.None;
 
             bool deleted_selected_model = false;
-            int destroy_count = 0;
+            int alive_count = 0;
             foreach (BcModelState m in models)
             {
                 if (!m.IsDestroyed)
-                    destroy_count++;
+                    alive_count++;
             }
-            if (numModels == destroy_count)
+            if (numModels == alive_count)
                 return result;
 
-            if (destroy_count > numModels)
+            if (alive_count > numModels)
             {
                 int count = models.Count;
-                for (int i = count - 1; (i >= 0) && (destroy_count > numModels); i--)
+                for (int i = count - 1; (i >= 0) && (alive_count > numModels); i--)
                 {
                     if (!models[i].IsDestroyed)
                     {
@@ -901,7 +901,7 @@ namespace lanbevo
                             deleted_selected_model = true;
                         models[i].IsDestroyed = true;
                         models[i].IsPositioned = true;
-                        destroy_count--;
+                        alive_count--;
                     }
                 }
                 result = GameStatusEventArgs.eGameEvent.ModelRemovedFromTable;
@@ -910,13 +910,13 @@ namespace lanbevo
             {
                 UnPositionAllModels();
                 int count = models.Count;
-                for (int i = 0; (i < count) && (destroy_count < numModels); i++)
+                for (int i = 0; (i < count) && (alive_count < numModels); i++)
                 {
                     if (models[i].IsDestroyed)
                     {
                         models[i].IsDestroyed = false;
                         models[i].IsPositioned = false;
-                        destroy_count++;
+                        alive_count++;
                     }
                 }
                 result = GameStatusEventArgs.eGameEvent.ModelPlacedOnTheTable;
@@ -1384,17 +1384,17 @@ namespace lanbevo
         /// </summary>
         private void OnUnitStateChangedEvent()
         {
-            GameStatusEventArgs.eGameEvent gwevent_a = CheckModelsMatchesNumModelsField();
-            GameStatusEventArgs.eGameEvent gwevent_b = LayoutModels();
-            if(gwevent_b != GameStatusEventArgs.eGameEvent.None)
+            GameStatusEventArgs.eGameEvent gwevent = CheckModelsMatchesNumModelsField();
+            GameStatusEventArgs.eGameEvent layout_gwevent = LayoutModels();
+            if(layout_gwevent != GameStatusEventArgs.eGameEvent.None)
             {
-                gwevent_a = gwevent_b;
+                gwevent = layout_gwevent;
             }
-            if ((gwevent_a != GameStatusEventArgs.eGameEvent.None)
+            if ((gwevent != GameStatusEventArgs.eGameEvent.None)
                 && (null != game))
             {
                 // pass up the chain
-                game.RaiseGameStatusEvent(gwevent_a);
+                game.RaiseGameStatusEvent(gwevent);
             }
         }
 
@@ -1478,10 +1478,6 @@ namespace lanbevo
             // are shifted so that point becomes their origin, and the unit position moves by the
             // same offset turned into table coordinates, so the figures stay where they stand on
             // the table.
-            BcRegion pre_region = new BcRegion();
-
-            pre_region.Calc(Position, Dimension);
-
             BcDimension d = new BcDimension();
             BcRegion region;
             calcLooseDimension(ref d, out region);
@@ -1573,11 +1569,11 @@ namespace lanbevo
             }
             if (models.Count > 0)
             {
-                XElement el1 = new XElement("models");
-                el.Add(el1);
+                XElement elmodels = new XElement("models");
+                el.Add(elmodels);
                 foreach (BcModelState m in models)
                 {
-                    m.SaveXML(el1);
+                    m.SaveXML(elmodels);
                 }
             }
 
@@ -1617,10 +1613,10 @@ namespace lanbevo
                 relativePosition.LoadXML(el, "relative");
             }
             models.Clear();
-            XElement el1 = XMLUtil.getElement(el, "models");
-            if (null != el1)
+            XElement elmodels = XMLUtil.getElement(el, "models");
+            if (null != elmodels)
             {
-                IEnumerable<XElement> els = el1.Elements("model");
+                IEnumerable<XElement> els = elmodels.Elements("model");
 
                 foreach (XElement eli in els)
                 {
