@@ -34,21 +34,20 @@ namespace lanbevo
             type = t;
         }
 
-        public static string Replace(string t, BCIPRight ipRightParam, eType ty)
+        public static string Replace(string text, BCIPRight ipRightParam, eType type)
         {
             // A null right or null text comes back as is, so callers such as AsText may append
             // null, which StringBuilder treats as nothing.
-            if (ipRightParam == null || t == null)
-                return t;
+            if (ipRightParam == null || text == null)
+                return text;
             // A fresh evaluator is made for each call because ReplaceCC keeps state in
             // lastLinkValid; sharing one across strings would let an open link from one notice
             // control {ENDLINK} in the next.
-            BCIParameterSubstitutionEvaluator obj = new BCIParameterSubstitutionEvaluator(ipRightParam, ty);
-            MatchEvaluator m = new MatchEvaluator(obj.ReplaceCC);
+            BCIParameterSubstitutionEvaluator evaluator = new BCIParameterSubstitutionEvaluator(ipRightParam, type);
+            MatchEvaluator m = new MatchEvaluator(evaluator.ReplaceCC);
             // Placeholders are any word characters in braces, so an unknown name such as {foo}
             // also matches and ReplaceCC hands it back unchanged.
-            String res = Regex.Replace(t, @"\{\w+\}", m);
-            return res.ToString();
+            return Regex.Replace(text, @"\{\w+\}", m);
         }
 
         public string ReplaceCC(Match m)

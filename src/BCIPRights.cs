@@ -70,21 +70,21 @@ namespace lanbevo
         /// </summary>
         public void AddHTMLRights(ref List<string> htmlRightsStrings)
         {
-            Boolean f;
+            Boolean found;
             string s;
             foreach (BCIPRight r in rights)
 	        {
-                f = false;
+                found = false;
                 s = r.AsHTML();
                 foreach (string x in htmlRightsStrings)
                 {
                     if (String.Compare(x, s, true, System.Globalization.CultureInfo.InvariantCulture) == 0 )
                     {
-                        f = true;
+                        found = true;
                         break;
                     }
                 }
-                if (!f)
+                if (!found)
                 {
                     htmlRightsStrings.Add(s);
                 }
@@ -99,32 +99,32 @@ namespace lanbevo
         /// </summary>
         void AddOrReplaceTemplate(BCIPLicense v)
         {
-            BCIPLicense n = (BCIPLicense)v.Clone();
+            BCIPLicense copy = (BCIPLicense)v.Clone();
 
             for (int i = 0; i < licenses.Count; i++)
 			{
                 if (v.TemplateName == licenses[i].TemplateName)
                 {
-                    licenses[i] = n;
+                    licenses[i] = copy;
                     return;
                 }
 			}
-            licenses.Add(n);
+            licenses.Add(copy);
             return;
         }
         void AddOrReplaceTemplate(BCIPRight v)
         {
-            BCIPRight n = (BCIPRight)v.Clone();
+            BCIPRight copy = (BCIPRight)v.Clone();
 
             for (int i = 0; i < rights.Count; i++)
 			{
                 if (v.TemplateName == rights[i].TemplateName)
                 {
-                    rights[i] = n;
+                    rights[i] = copy;
                     return;
                 }
 			}
-            rights.Add(n);
+            rights.Add(copy);
             return;
         }
 
@@ -135,7 +135,7 @@ namespace lanbevo
         /// </summary>
         public Boolean Append(BCIPRights rhs, Boolean templatesOnly)
         {
-            Boolean r = false;
+            Boolean added = false;
             if (rhs == null) { return false; }
 
             foreach (BCIPRight x in rhs.rights)
@@ -143,7 +143,7 @@ namespace lanbevo
                 if (templatesOnly == false || x.IsTemplate)
                 {
                     AddOrReplaceTemplate(x);
-                    r = true;
+                    added = true;
                 }
             }
             foreach (BCIPLicense x in rhs.licenses)
@@ -151,11 +151,11 @@ namespace lanbevo
                 if (templatesOnly == false || x.IsTemplate)
                 {
                     AddOrReplaceTemplate(x);
-                    r = true;
+                    added = true;
                 }
             }
            
-            return r;
+            return added;
         }
 
         /// <summary>
@@ -204,31 +204,31 @@ namespace lanbevo
         /// </summary>
         public int ChangeRightOrder(int index, int direction)
         {
-            int n = -1;
+            int newIndex = -1;
 
             if (direction < 0)
             {
                 if (index > 0 && index < rights.Count)
                 {
-                    n = index - 1;
+                    newIndex = index - 1;
                 }
             }
             else if (direction > 0)
             {
                 if (index >= 0 && index < rights.Count - 1)
                 {
-                    n = index + 1;
+                    newIndex = index + 1;
                 }
             }
-            if (n != -1)
+            if (newIndex != -1)
             {
                 BCIPRight r = rights[index];
                 // Remove then insert at the neighbour's index swaps the two, because removal
                 // shifts later items down by one.
                 rights.RemoveAt(index);
-                rights.Insert(n, r);
+                rights.Insert(newIndex, r);
             }
-            return n;
+            return newIndex;
         }
 
         public ObservableCollection<string> GameSystems
@@ -238,7 +238,7 @@ namespace lanbevo
                 ObservableCollection<string> systems = new ObservableCollection<string>();
                 // Entry 0 is always the "none" choice, so a list index is one more than the
                 // matching right's place among game-system rights.
-                systems.Add("No Standard Game");
+                systems.Add(BCIPRight.NO_STANDARD_GAME);
                 foreach (BCIPRight r in rights)
                 {
                     if (r.Item == BCIPRight.ItemType.GameSystem && r.SystemName != null) { systems.Add(r.SystemName); }
@@ -254,7 +254,7 @@ namespace lanbevo
                 ObservableCollection<string> ret = new ObservableCollection<string>();
                 // Entry 0 is always the "none" choice; licences without a SystemName are left out,
                 // so indexes here do not line up with Licenses.
-                ret.Add("No License Specified");
+                ret.Add(BCIPLicense.NO_LICENSE_SPECIFIED);
                 foreach (BCIPLicense r in licenses)
                 {
                     if (r.SystemName != null) { ret.Add(r.SystemName); }
@@ -270,31 +270,31 @@ namespace lanbevo
         {
             if (this.rights.Count > 0) { return; }
 
-            string n = Properties.Settings.Default.YourName;
-            string u = Properties.Settings.Default.YourURL;
-            string l = Properties.Settings.Default.YourLicense;
+            string name = Properties.Settings.Default.YourName;
+            string url = Properties.Settings.Default.YourURL;
+            string licenseName = Properties.Settings.Default.YourLicense;
             // Attribution is added only when a user name is set; the game system below is added on
             // its own, so either can appear without the other.
-            if (n != null && n.Length > 0)
+            if (name != null && name.Length > 0)
             {
-                BCIPRight r = BcConfig.Instance.IpRights.FindRight("Basic Report Attribution");
+                BCIPRight r = BcConfig.Instance.IpRights.FindRight(BCIPRight.BASIC_REPORT_ATTRIBUTION);
                 if (r != null)   // should not need to test
                 {
-                    BCIPRight b = (BCIPRight)r.Clone();
-                    b.IpOwner = n;
-                    b.OwnerURL = u;
-                    BCIPLicense license = BcConfig.Instance.IpRights.FindLicenseBySystemName(l);
+                    BCIPRight right = (BCIPRight)r.Clone();
+                    right.IpOwner = name;
+                    right.OwnerURL = url;
+                    BCIPLicense license = BcConfig.Instance.IpRights.FindLicenseBySystemName(licenseName);
                     if (license != null)
                     {
                         // An unknown or empty licence setting clears the licence rather than
                         // keeping the one from the config template.
-                        b.License.Copy(license);
+                        right.License.Copy(license);
                     }
                     else
                     {
-                        b.License.Clear();
+                        right.License.Clear();
                     }
-                    this.Add(b);
+                    this.Add(right);
                 }
             }
             String sys = Properties.Settings.Default.YourGameSystem;
@@ -334,19 +334,19 @@ namespace lanbevo
             if (el != null)
             {
                 IEnumerable<XElement> rs = el.Elements("ipright");
-                foreach (XElement r in rs)
+                foreach (XElement elright in rs)
                 {
                     BCIPRight right = new BCIPRight();
-                    if (right.LoadXML(r) == true)
+                    if (right.LoadXML(elright) == true)
                     {
                         this.rights.Add(right);
                     }
                 }
                 IEnumerable<XElement> ls = el.Elements("license");
-                foreach (XElement r in ls)
+                foreach (XElement ellicense in ls)
                 {
                     BCIPLicense lic = new BCIPLicense();
-                    if (lic.LoadXML(r) == true)
+                    if (lic.LoadXML(ellicense) == true)
                     {
                         this.licenses.Add(lic);
                     }

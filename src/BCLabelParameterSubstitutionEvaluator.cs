@@ -17,17 +17,16 @@ namespace lanbevo
         }
 
         // replace any labels in curly braces  in the string
-        static public string Replace(string t, BcGame game)
+        static public string Replace(string text, BcGame game)
         {
-            if (game == null || t == null)
-                return t;
+            if (game == null || text == null)
+                return text;
 
-            BCLabelParameterSubstitutionEvaluator e = new BCLabelParameterSubstitutionEvaluator(game);
-            MatchEvaluator me = new MatchEvaluator(e.ReplaceCC);
+            BCLabelParameterSubstitutionEvaluator evaluator = new BCLabelParameterSubstitutionEvaluator(game);
+            MatchEvaluator me = new MatchEvaluator(evaluator.ReplaceCC);
             // Matches the shortest run from "{" to the next "}", so "{a}{b}" gives two matches;
             // braces are not nested.
-            string res = Regex.Replace(t, @"\{[^\}]*\}", me);
-            return res;
+            return Regex.Replace(text, @"\{[^\}]*\}", me);
         }
 
         // call back function used by regEx replace to find the text that is to be replaced and to return the new text to place in the string

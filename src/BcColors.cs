@@ -799,7 +799,7 @@ public class BcColors : BcNotifyable, ICloneable
     if (lc != null)
     {
       hasLabelColor = true;
-      labelColor = (Color)lc.GetValueOrDefault();
+      labelColor = lc.GetValueOrDefault();
     }
     else
     {

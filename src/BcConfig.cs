@@ -8,7 +8,7 @@ using System.Collections.ObjectModel;
 
 namespace lanbevo
 {
-    #region Bc Attack
+    #region BcConfig
 
     /// <summary>
     /// Config sinlgeton
@@ -436,8 +436,7 @@ namespace lanbevo
             XElement eltop = XMLUtil.getElement(elparent, "armytemplates");
             if (eltop != null)
             {
-                var e1 = eltop.Elements("army");
-                foreach (XElement el in e1)
+                foreach (XElement el in eltop.Elements("army"))
                 {
                     BcArmy army = new BcArmy(null, 0);
                     army.LoadXMLElement(el);
@@ -460,13 +459,12 @@ namespace lanbevo
             }
         }
 
-        private void LoadStringList(XElement elparent, ref ObservableCollection<string> units, string groupName, string itemName)
+        private void LoadStringList(XElement elparent, ref ObservableCollection<string> list, string groupName, string itemName)
         {
             XElement eltop = XMLUtil.getElement(elparent, groupName);
             if (eltop != null)
             {
-                var e1 = eltop.Elements(itemName);
-                foreach (XElement el in e1)
+                foreach (XElement el in eltop.Elements(itemName))
                 {
                     String s = el.Value.ToString();
                     // Empty values are skipped and exact, case-sensitive duplicates are ignored,
@@ -474,7 +472,7 @@ namespace lanbevo
                     if (s != null && s.Length > 0)
                     {
                         bool bfound = false;
-                        foreach (string s1 in units)
+                        foreach (string s1 in list)
                         {
                             if (s1 == s)
                             {
@@ -483,20 +481,20 @@ namespace lanbevo
                         }
                         if (bfound == false)
                         {
-                            units.Add(s);
+                            list.Add(s);
                         }
                     }
                 }
             }
         }
 
-        private void SaveStringList(XElement elparent, ref ObservableCollection<string> units, string groupName, string itemName)
+        private void SaveStringList(XElement elparent, ref ObservableCollection<string> list, string groupName, string itemName)
         {
             // An empty list writes no group element. On load, a missing group adds nothing.
-            if (units.Count > 0)
+            if (list.Count > 0)
             {
                 XElement groupel = new XElement(groupName);
-                foreach (string s in units)
+                foreach (string s in list)
                 {
                     XMLUtil.AddElementValue(groupel, itemName, s);
                 }
@@ -511,8 +509,7 @@ namespace lanbevo
                 XElement eltop = XMLUtil.getElement(elparent, "hints");
                 if (eltop != null)
                 {
-                    var e1 = eltop.Elements("hint");
-                    foreach (XElement el in e1)
+                    foreach (XElement el in eltop.Elements("hint"))
                     {
                         int id = XMLUtil.getMandatoryIntegerAttribute(el, "id");
                         bool state = XMLUtil.getMandatoryBoolAttribute(el, "s");

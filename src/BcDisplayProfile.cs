@@ -93,7 +93,7 @@ namespace lanbevo
                 case eShowExternalLabel.Show:
                     return true;
                 case eShowExternalLabel.DeploymentTurnOnly:
-                    return activeRound == 1;
+                    return activeRound == BcGame.DEPLOYMENT_ROUND;
                 default:
                     return false;
             }

@@ -8,19 +8,19 @@ namespace lanbevo
   {
     public virtual bool IsComponent()
     {
-      // Is implemented in types PartState, StackState and SubAssemblyState
+      // Is implemented in BcComponentState
       return false;
     }
 
     public virtual bool IsModel()
     {
-      // Is implemented in types PartModel, StackModelAbstract and SubAssemblyModel
+      // Is implemented in BcModelState
       return false;
     }
 
     public virtual bool IsActsAsModel()
     {
-      // Is implemented only in CameraAnchorInst
+      // Is implemented only in BcUnitState, for a unit of one model
       return IsModel();
     }
 
@@ -316,9 +316,9 @@ namespace lanbevo
       region.UnionPosition(p2);
       region.UnionPosition(p3);
 
-      bool b = game.Table.Region.Intersects(region);
+      bool overlapsTable = game.Table.Region.Intersects(region);
 
-      if (!b)
+      if (!overlapsTable)
         game.RemoveFromTable(this);
     }
 
@@ -350,7 +350,7 @@ namespace lanbevo
     }
     protected virtual void modifyChangedPosition(ref BcPosition value)
     {
-      // Used in StackState to adjust for when component count changed
+      // Used in BcModelState and BcUnitState to adjust their relative positions
     }
     protected virtual void handlePositionChangedEffect()
     {

@@ -393,15 +393,15 @@ namespace lanbevo
             // Length is stored in the table unit just read from the width element. Its own unit
             // attribute is never read.
             this.Length = XMLUtil.getMandatoryDoubleAttribute(tl, "value");
-            XElement te = XMLUtil.getMandatoryElement(el, "grid");
-            this.GridMajor = XMLUtil.getMandatoryDoubleAttribute(te, "major");
-            this.GridMinor = XMLUtil.getMandatoryDoubleAttribute(te, "minor");
-            GridMeasurmentUnit = MeasurmentUnits.stringToUnits(XMLUtil.getMandatoryAttribute(te, "unit"));
-            this.GridWidth = XMLUtil.getMandatoryDoubleAttribute(te, "width");
-            this.GridTone = (eTone)Enum.Parse(typeof(eTone), XMLUtil.getMandatoryAttribute(te, "tone"), true);
+            XElement tg = XMLUtil.getMandatoryElement(el, "grid");
+            this.GridMajor = XMLUtil.getMandatoryDoubleAttribute(tg, "major");
+            this.GridMinor = XMLUtil.getMandatoryDoubleAttribute(tg, "minor");
+            GridMeasurmentUnit = MeasurmentUnits.stringToUnits(XMLUtil.getMandatoryAttribute(tg, "unit"));
+            this.GridWidth = XMLUtil.getMandatoryDoubleAttribute(tg, "width");
+            this.GridTone = (eTone)Enum.Parse(typeof(eTone), XMLUtil.getMandatoryAttribute(tg, "tone"), true);
             // Overlay may be missing and then falls back to None. Tone is required. Both are
             // parsed without regard to case.
-            this.Overlay = (eOverlay)Enum.Parse(typeof(eOverlay), XMLUtil.getStringAttribute(te, "overlay", "None"), true);
+            this.Overlay = (eOverlay)Enum.Parse(typeof(eOverlay), XMLUtil.getStringAttribute(tg, "overlay", "None"), true);
         }
 
     }
