@@ -51,7 +51,7 @@ namespace lanbevo {
 		private BcDisplayProfile.eZoomLevel levZoom = BcDisplayProfile.eZoomLevel.Near;
 		private BcDisplayProfile.eZoomLevel hardCodedZoomLevel = BcDisplayProfile.eZoomLevel.Near;
 
-		private double moveAnimationDuration = 500.0d;
+		private double moveAnimationDuration = VisualGameItem.DEFAULT_ANIMATION_DURATION;
 
 		private Point itemBeingMovedStartPoint;
 		private Point startMouseCapturePanel;
@@ -404,7 +404,7 @@ namespace lanbevo {
 				// Y is negated because screen Y grows downward; atan gives -90..90, and the
 				// branches below shift the lower half by 180 and the upper-left quarter by 360.
 				double xDivY = mX / (-1.0d * mY);
-				angle = Math.Atan(xDivY) * 180.0d / Math.PI;
+				angle = Math.Atan(xDivY) * BcUtil.RAD_TO_DEG;
 				if (mY < 0.0d) {
 					if (mX < 0.0d)
 						angle += (360.0d);
@@ -421,7 +421,7 @@ namespace lanbevo {
 			// Maximum turn per unit of drag path, in degrees. With TurnDistance 12 this is
 			// 180/(12*72) ≈ 0.208, so a 48-unit mouse step turns the item at most 10 degrees, and
 			// a full about-face takes 864 units of dragging.
-			double min_line_len = 180.0d/(TurnDistance*72.0d);
+			double maxTurnPerUnit = 180.0d/(TurnDistance*72.0d);
 
 			mX = point.X - wayPointMouseCapturePanel0.X;
 			mY = point.Y - wayPointMouseCapturePanel0.Y;
@@ -440,7 +440,7 @@ namespace lanbevo {
 			}
 			// Clamp the turn to the limit for this step's length, keeping its sign, so short
 			// jittery mouse steps cannot spin the item round.
-			double limit = length * min_line_len;
+			double limit = length * maxTurnPerUnit;
 			if (deltaAngle < 0.0d) {
 				limit *= -1.0d;
 				if (deltaAngle < limit) deltaAngle = limit;
@@ -596,18 +596,18 @@ namespace lanbevo {
 			Point point = e.GetPosition(this);
 			// With the Turn mapping held, the press acts on the already selected item wherever it
 			// lands, not on the item under the pointer.
-			Boolean turnBool = MouseMoveOperationFromKeys() == eMouseMoveOperation.Turn;
+			Boolean isTurnOperation = MouseMoveOperationFromKeys() == eMouseMoveOperation.Turn;
 			BcState itemState = game?.SelectedStateStore;
 			Boolean itemToPlaceOnTable = ItemToPlaceOnTable();
 			VisualGameItem mouseItemUnderTheMouse = HitTest(point);
-			if (!itemToPlaceOnTable && mouseItemUnderTheMouse != null && mouseItemUnderTheMouse.SelectionEnabled && !turnBool) {
+			if (!itemToPlaceOnTable && mouseItemUnderTheMouse != null && mouseItemUnderTheMouse.SelectionEnabled && !isTurnOperation) {
 				if (e.ChangedButton == MouseButton.Left) {
 					e.Handled = true;
 					mouseItemUnderTheMouse.UserSelection();
 					if (mouseItemUnderTheMouse.MovementEnabled)
 						StartMouseItemMove(point, mouseItemUnderTheMouse);
 				}
-			} else if (turnBool) {
+			} else if (isTurnOperation) {
 				VisualGameItem lastSel = FindSelectedGameItem();
 				if (lastSel != null) {
 					e.Handled = true;
@@ -995,7 +995,7 @@ namespace lanbevo {
 			this.Children.Add(lineGridControl);
 			Canvas.SetTop(lineGridControl, 0.0d);
 			Canvas.SetLeft(lineGridControl, 0.0d);
-			Canvas.SetZIndex(lineGridControl,2000);
+			Canvas.SetZIndex(lineGridControl,VisualGameItem.ZPOS_Grid);
 			lineGridControl.GridMajor = ugridMajor;
 			lineGridControl.GridMinor = ugridMinor;
 			if (game != null) {
@@ -1058,7 +1058,7 @@ namespace lanbevo {
 				Canvas.SetTop(overlayRectangle, 0.0d);
 				Canvas.SetLeft(overlayRectangle, 0.0d);
 				// Z-index is one below 1000 plus the Bird level's z-index.
-				Canvas.SetZIndex(overlayRectangle, 1000 + BcPosition.LevelToZIndex(BcPosition.eLevel.Bird) - 1);
+				Canvas.SetZIndex(overlayRectangle, VisualGameItem.ZPOS_Terrain + BcPosition.LevelToZIndex(BcPosition.eLevel.Bird) - 1);
 			}
 		}
 
@@ -1198,14 +1198,14 @@ namespace lanbevo {
 			Children.Add(newVisModel);
 		}
 
-		private void PlaceComponentOnTable(BcComponentState cs, Boolean terrainSelectable, Boolean itemsMovementEnabled) {
+		private void PlaceComponentOnTable(BcComponentState cs, Boolean selectionEnabled, Boolean itemsMovementEnabled) {
 			VisualComponent newVisComponent = new VisualComponent();
 			newVisComponent.DisplayProfileSet = displayProfileSet;
 			newVisComponent.IconMode = false;
 			newVisComponent.ZoomLevel = levZoom;
 			newVisComponent.MoveAnimationDuration = MoveAnimationDuration;
 			newVisComponent.Component = cs;
-			newVisComponent.SelectionEnabled = terrainSelectable;
+			newVisComponent.SelectionEnabled = selectionEnabled;
 			newVisComponent.MovementEnabled = itemsMovementEnabled;
 			newVisComponent.SignalUpdate();
 			visComponents.Add(newVisComponent);
@@ -1334,7 +1334,7 @@ namespace lanbevo {
 			int n = visComponents.Count;
 
 			// Terrain can be selected only in round 0; counters only from round 1.
-			Boolean terrainSelectable = (game.ActiveRound == 0);
+			Boolean terrainSelectable = (game.ActiveRound == BcGame.TERRAIN_ROUND);
 			Boolean itemsMovementEnabled = game.ActiveState == null || !game.ActiveState.IsLocked;
 
 			// Walking backwards lets RemoveAt run without skipping the next entry.
@@ -1364,8 +1364,8 @@ namespace lanbevo {
 		}
 
 		private void UpdateCounterStatesOnTable(GameStatusEventArgs.eGameEvent gameEvent, BcComponentStateList compList) {
-			Boolean counterMoveable;
-			Boolean terrainSelectable = (game.ActiveRound >= 1);
+			Boolean removeCounter;
+			Boolean counterSelectable = (game.ActiveRound >= BcGame.DEPLOYMENT_ROUND);
 			Boolean itemsMovementEnabled = !game.ActiveState.IsLocked;
 
 			// And Remove Components
@@ -1376,14 +1376,14 @@ namespace lanbevo {
 				if (visComponents[idx].Component.Type == BcComponent.eType.Counter) {
 					// Here true means the counter visual is removed: its state is boxed or no
 					// longer in the active state's counter list.
-					counterMoveable = visComponents[idx].Component.IsInBox;
-					if (!counterMoveable) counterMoveable = !compList.IsInList(visComponents[idx].Component);
-					if (counterMoveable) {
+					removeCounter = visComponents[idx].Component.IsInBox;
+					if (!removeCounter) removeCounter = !compList.IsInList(visComponents[idx].Component);
+					if (removeCounter) {
 						visComponents[idx].Unlink();
 						Children.Remove(visComponents[idx]);
 						visComponents.RemoveAt(idx);
 					} else {
-						visComponents[idx].SelectionEnabled = terrainSelectable;
+						visComponents[idx].SelectionEnabled = counterSelectable;
 						visComponents[idx].MovementEnabled = itemsMovementEnabled;
 						visComponents[idx].UpdateGameEvent(gameEvent);
 					}
@@ -1395,7 +1395,7 @@ namespace lanbevo {
 				if (comp.IsOnTable) {
 					VisualComponent visComp = FindComponent(comp);
 					if (visComp == null) {
-						PlaceComponentOnTable(comp, terrainSelectable, itemsMovementEnabled);
+						PlaceComponentOnTable(comp, counterSelectable, itemsMovementEnabled);
 					}
 				}
 			}

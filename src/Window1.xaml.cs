@@ -15,9 +15,6 @@ using System.Diagnostics;
 using Ionic.Zip;
 using System.Windows.Threading;
 
-using AlreVansUtils = lanbevo.AlreVansUtils;
-using BindingUtils = lanbevo.BindingUtils;
-
 namespace lanbevo
 {
     /// <summary>
@@ -554,7 +551,7 @@ namespace lanbevo
             // Warns only from round 2 onward, only when moving forward from an unlocked round the
             // game reports as an unchanged clone. Cancelling calls UpdateGameControl so the turn
             // slider snaps back to the round that stays active.
-            if (game.ActiveRound >= 2 && !TurnLocked && game.IsActiveRoundAClone && round > game.ActiveRound)
+            if (game.ActiveRound >= BcGame.FIRST_TURN && !TurnLocked && game.IsActiveRoundAClone && round > game.ActiveRound)
             {
                 MessageBoxResult r = BcMessageBox.Show(this, "No changes were made this turn.\nIf you edit this turn later on then subsequent turns will not reflect future changes.\nAre you sure you want to proceed?", "Confirmation required", System.Windows.MessageBoxButton.OKCancel);
                 if (r == MessageBoxResult.Cancel)
@@ -618,7 +615,7 @@ namespace lanbevo
         /// </summary>
         private void SetExpanderStatusOnRound(bool isFullLoad)
         {
-            if (game.ActiveRound == 0 && !TurnLocked)
+            if (game.ActiveRound == BcGame.TERRAIN_ROUND && !TurnLocked)
             {
                 // Expanding only on the first enable keeps a collapse done by the user from being
                 // undone on each status event.
@@ -636,11 +633,11 @@ namespace lanbevo
 
             LoadArmyExpanders();
 
-            if (game.ActiveRound >= 1)
+            if (game.ActiveRound >= BcGame.DEPLOYMENT_ROUND)
             {
                 expanderArmy1.IsEnabled = true;
                 expanderArmy2.IsEnabled = true;
-                if (game.ActiveRound == 1 || isFullLoad)
+                if (game.ActiveRound == BcGame.DEPLOYMENT_ROUND || isFullLoad)
                 {
                     expanderArmy1.IsExpanded = true;
                     expanderArmy2.IsExpanded = true;
@@ -654,13 +651,13 @@ namespace lanbevo
                 expanderArmy2.IsEnabled = false;
             }
 
-            if (game.ActiveRound == 1 && !TurnLocked)
+            if (game.ActiveRound == BcGame.DEPLOYMENT_ROUND && !TurnLocked)
             {
                 expanderCounter.IsEnabled = true;
                 expanderCounter.IsExpanded = true;
             }
             else
-                if (game.ActiveRound > 1 && !TurnLocked)
+                if (game.ActiveRound > BcGame.DEPLOYMENT_ROUND && !TurnLocked)
                 {
                     expanderCounter.IsEnabled = true;
                 }
@@ -1180,7 +1177,7 @@ namespace lanbevo
                 // At 96 DPI the panel is rendered directly. At other DPI it is painted through a
                 // VisualBrush and scaled by 96/DPI; for example at 192 DPI the scale is 2 and the
                 // inverse 0.5.
-                if (Properties.Settings.Default.DPI == 96)
+                if (Properties.Settings.Default.DPI == dotsPerInch)
                 {
                     bmp = new RenderTargetBitmap(width, height, Properties.Settings.Default.DPI, Properties.Settings.Default.DPI, PixelFormats.Pbgra32);
                     bmp.Render(zoomBox);
@@ -1307,12 +1304,12 @@ namespace lanbevo
 
         private void MenuExecuted_Terrain(Object sender, RoutedEventArgs e)
         {
-            ChangeActiveRound(0);
+            ChangeActiveRound(BcGame.TERRAIN_ROUND);
         }
 
         private void MenuExecuted_Deployment(Object sender, RoutedEventArgs e)
         {
-            ChangeActiveRound(1);
+            ChangeActiveRound(BcGame.DEPLOYMENT_ROUND);
         }
 
         private void MenuExecuted_NextTurn(Object sender, RoutedEventArgs e)
@@ -1548,7 +1545,7 @@ namespace lanbevo
 
         private void SelectNewComponent(Nullable<Guid> id)
         {
-            BcComponentState selectedComponentState = null;
+            BcComponentState newComponentState = null;
             if (id.HasValue)
             {
                 BcComponent bcComponent = BcComponentManager.Instance.Retrieve(id.Value);
@@ -1558,10 +1555,10 @@ namespace lanbevo
                     // A new BcComponentState is made for each selection from the tree; the
                     // catalogue component itself is not placed. A null id or unknown component
                     // selects nothing.
-                    selectedComponentState = new BcComponentState(bcComponent, game);
+                    newComponentState = new BcComponentState(bcComponent, game);
                 }
             }
-            game.SelectGameItem(selectedComponentState);
+            game.SelectGameItem(newComponentState);
         }
 
         public void gamePropertyChangedEventHandler(Object sender, PropertyChangedEventArgs e)
@@ -1931,7 +1928,7 @@ namespace lanbevo
             UpdatingShowExternalLabelToolBar = true;
             // Deployment-only mode shows labels only when round 1 is active.
             this.DisplayExternalLabels = BcConfig.Instance.VisualDisplayProfile.ShowExternalLabel == BcDisplayProfile.eShowExternalLabel.Show ||
-                   (BcConfig.Instance.VisualDisplayProfile.ShowExternalLabel == BcDisplayProfile.eShowExternalLabel.DeploymentTurnOnly && this.game != null && this.game.ActiveRound == 1);
+                   (BcConfig.Instance.VisualDisplayProfile.ShowExternalLabel == BcDisplayProfile.eShowExternalLabel.DeploymentTurnOnly && this.game != null && this.game.ActiveRound == BcGame.DEPLOYMENT_ROUND);
             UpdatingShowExternalLabelToolBar = false;
         }
         private static void PropertyChanged_DisplayExternalLabels(DependencyObject d, DependencyPropertyChangedEventArgs e)
