@@ -140,22 +140,22 @@ namespace lanbevo
         private static void PropertyChanged_Colors(DependencyObject d,
                 DependencyPropertyChangedEventArgs e)
         {
-            UnitIconCustomControl e1 = d as UnitIconCustomControl;
-            if (e1 != null)
+            UnitIconCustomControl control = d as UnitIconCustomControl;
+            if (control != null)
             {
                 if (e.OldValue != null)
-                    ((BcColors)e.OldValue).PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(e1.workingColors_PropertyChanged);
-                e1.SetUnitColors();
+                    ((BcColors)e.OldValue).PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(control.workingColors_PropertyChanged);
+                control.SetUnitColors();
             }
         }
 
         private static void PropertyChanged_Label(DependencyObject d,
                 DependencyPropertyChangedEventArgs e)
         {
-            UnitIconCustomControl e1 = d as UnitIconCustomControl;
-            if (e1 != null)
+            UnitIconCustomControl control = d as UnitIconCustomControl;
+            if (control != null)
             {
-                e1.SetLabel();
+                control.SetLabel();
             }
         }
         /// <summary>

@@ -283,8 +283,7 @@ namespace lanbevo
             // and angle, then shifted by the centre, so (0,0) is the control's top-left.
             BcPosition pNoTrans = new BcPosition(startPoint);                      // convert point to a position object
             BcPosition pTrans = pNoTrans.CalcRelativePosition(this.position);      
-            BcPosition pRet = new BcPosition(pTrans.X + dimension.CX, pTrans.Y + dimension.CY);    // correct origin
-            return pRet;
+            return new BcPosition(pTrans.X + dimension.CX, pTrans.Y + dimension.CY);    // correct origin
         }
 
         // method used to check if point at mouse click is actually on the object - grd is intialised on mouse click
@@ -520,8 +519,7 @@ namespace lanbevo
                 zeroCentre = unitDimension.Y / 2;
             }
 
-            Point p = new Point(padLeft + unitDimension.CX, padTop + unitDimension.CY + zeroCentre);  // the centre point of the ellipse
-            return p;
+            return new Point(padLeft + unitDimension.CX, padTop + unitDimension.CY + zeroCentre);  // the centre point of the ellipse
         }
 
         // calc arc angles
@@ -543,7 +541,7 @@ namespace lanbevo
             if (!anglesCalculated)
             {
                 // calulate the cosine and sine of theta
-                double radians = arcTheta * (Math.PI / 180);
+                double radians = arcTheta * BcUtil.DEG_TO_RAD;
                 arcSinTheta = Math.Sin(radians);
                 arcCosTheta = Math.Cos(radians);
                 anglesCalculated = true;                            // don't need to calculate again
@@ -722,8 +720,7 @@ namespace lanbevo
                 Geometry outerGeometry = MakeGeometry(f);
                 // The split shape is clipped to the base shape, so the second colour never leaves
                 // the outline, decoration included.
-                CombinedGeometry c = new CombinedGeometry(GeometryCombineMode.Intersect, baseGeometry, outerGeometry);
-                secondGeometry = c;
+                secondGeometry = new CombinedGeometry(GeometryCombineMode.Intersect, baseGeometry, outerGeometry);
             }
             else
             {
@@ -914,7 +911,7 @@ namespace lanbevo
                     drawRect = new Rect(centreX - size.CX + this.colors.Symbols[index].OffsetX, centreY - size.CY + this.colors.Symbols[index].OffsetY, size.X, size.Y);
                     // Example: a 120-high image on a 76-high area with no offset spills (120 - 76)
                     // / 2 = 22 above and below. This value moves the outside label down.
-                    imageYOverspill = Math.Max(imageYOverspill, (size.Y - (double)boundingRectangle.Height) / 2 + this.colors.Symbols[index].OffsetY);                                 // calculate the overspill on top and bottom
+                    imageYOverspill = Math.Max(imageYOverspill, (size.Y - boundingRectangle.Height) / 2 + this.colors.Symbols[index].OffsetY);                                 // calculate the overspill on top and bottom
                     if (imageYOverspill < 0)
                     {
                         imageYOverspill = 0;
@@ -940,9 +937,9 @@ namespace lanbevo
                 }
 
                 /* Draw the image/vector */
-                double visOpacity = (double)c.Opacity / 100;
+                double symbolOpacity = (double)c.Opacity / 100;
                 // Example: a component at 80% on a translucent base is drawn at 0.4.
-                visOpacity *= (this.backgroundColorOpacity() == 255) ? 1 : 0.5;              // half the opacity of the glyph if the opacity of the background is less than 255/full
+                symbolOpacity *= (this.backgroundColorOpacity() == 255) ? 1 : 0.5;              // half the opacity of the glyph if the opacity of the background is less than 255/full
 
                 switch (c.FillType)
                 {
@@ -950,7 +947,7 @@ namespace lanbevo
                         // Vector symbols are recoloured to the glyph colour only when the symbol
                         // asks for it.
                         Color? colorToRecolor = ((!this.colors.Symbols[index].Recolor)) ? default(Color?) : this.colors.GlyphColor;
-                        Draw_XAML(c, this.getSymbolVisual(index), drawRect, visOpacity, colorToRecolor);
+                        Draw_XAML(c, this.getSymbolVisual(index), drawRect, symbolOpacity, colorToRecolor);
                         break;
                     case BcComponent.eFillType.Image:
                         Draw_Image(c, this.getSymbolVisual(index), drawRect, this.colors.Symbols[index].ImageBitmap(), clipped);
@@ -1283,8 +1280,7 @@ namespace lanbevo
             SetUpVisual(ref visSelection);
 
             Brush nullBrush = null;
-            double selectedBorderWidth = selectBorderWidth;
-            Pen selectPen = new Pen(new SolidColorBrush(Color.FromRgb(128, 128, 255)), selectedBorderWidth);
+            Pen selectPen = new Pen(new SolidColorBrush(Color.FromRgb(128, 128, 255)), selectBorderWidth);
             DashStyle ds = new DashStyle();
             ds.Dashes.Add(2);
             ds.Dashes.Add(2);
@@ -1343,8 +1339,7 @@ namespace lanbevo
             points.Add(new Point(losCentre + losHalfWidth, losTop - overrun));      // draw points in order around the border of the shape - overlap by one pixel - bottom right
 
             // make the path and be sure to close it :-|
-            PathGeometry g = MakeGeometry(points, true);                                   // it's an internal minigeometry so always close it
-            return g;
+            return MakeGeometry(points, true);                                   // it's an internal minigeometry so always close it
         }
 
         // Draw the Line of Sight tick geometry
@@ -1365,8 +1360,7 @@ namespace lanbevo
             points.Add(new Point(losCentre + overrun, losTop + losTickHalfWidth - losHalfWidth));    // draw points in order around the border of the shape - top right
             points.Add(new Point(losCentre + overrun, losTop - losTickHalfWidth + losHalfWidth));    // draw points in order around the border of the shape - bottom right
 
-            PathGeometry g = MakeGeometry(points, true);                                   // it's an internal minigeometry so always close it
-            return g;
+            return MakeGeometry(points, true);                                   // it's an internal minigeometry so always close it
         }
 
         // Draw the LOS Helper
@@ -1581,9 +1575,7 @@ namespace lanbevo
             PathAddLine(f, wingLeftPointB);
 
  
-            Geometry g = MakeGeometry(f);
-             
-            return g;
+            return MakeGeometry(f);
         }
 
         // Draw the Move Arrow
@@ -1610,8 +1602,7 @@ namespace lanbevo
             Color moveBorderColor = Color.FromArgb(255, 0, 0, 0);
             Pen movePen = new Pen(new SolidColorBrush(moveBorderColor), borderWidth);
 
-            Color moveblurColor = moveArrowColor;
-            Brush moveBrush = new SolidColorBrush(moveblurColor);
+            Brush moveBrush = new SolidColorBrush(moveArrowColor);
 
             // draw Move Arrow geometry and then ticks
             using (DrawingContext dc = visMoveArrow.RenderOpen())

@@ -114,7 +114,7 @@ namespace lanbevo
 
         protected override double drawShadowDepth()
         {
-            return (double)15;
+            return 15;
         }
 
         protected override bool drawShadow()

@@ -117,7 +117,7 @@ namespace lanbevo
 
         protected override double drawShadowDepth()
         {
-            return (double)30.0;
+            return 30.0;
         }
 
         protected override bool drawShadow()

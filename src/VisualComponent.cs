@@ -101,7 +101,7 @@ namespace lanbevo
             {
                 labelText = null;
                 borderColor = component.Component.BorderColor;
-                visOpacity = (double)component.Component.Opacity / 100.0;
+                visOpacity = component.Component.Opacity / 100.0;
 
                 if (component.Type == BcComponent.eType.Terrain)
                 {
@@ -112,8 +112,8 @@ namespace lanbevo
                     this.ItemZIndex = ZPOS_Units + component.Component.ZLevel;
                 }
                 updateFromGamePosDim(component.Position, component.Dimension, component.BorderWidth);
-                Color white = Color.FromRgb(128, 128, 255);
-                borderSelectedColor = Color.Add(borderColor, white);
+                Color highlight = Color.FromRgb(128, 128, 255);
+                borderSelectedColor = Color.Add(borderColor, highlight);
 
                 return true;
             }
@@ -245,8 +245,7 @@ namespace lanbevo
             {
                 rectHeigh = 0;
             }
-            Rect r = new Rect(new Point(padLeft + halfBorder, padTop + halfBorder), new Size(rectWidth, rectHeigh));
-            return r;
+            return new Rect(new Point(padLeft + halfBorder, padTop + halfBorder), new Size(rectWidth, rectHeigh));
         }
         /// <summary>
         /// The centre comes from CX/CY, not from half the dimension, so an off-centre origin moves
@@ -265,8 +264,7 @@ namespace lanbevo
             {
                 radiusY = 0;
             }
-            Point p = new Point(padLeft + componentDimension.CX, padTop + componentDimension.CY);
-            return p;
+            return new Point(padLeft + componentDimension.CX, padTop + componentDimension.CY);
         }
 
         private void DrawVis_Border()
@@ -274,27 +272,27 @@ namespace lanbevo
             // The outline is still placed using borderWidth, so a wider rollover pen spreads
             // evenly to both sides of the same line.
             bool rollOver = (IsRollOver && !IsSelected && SelectionEnabled);
-            double britsDrawn = borderWidth;
+            double penWidth = borderWidth;
             // Both values are percentages, e.g. 80 and 50 give 0.4.
-            double opacity = (double)component.Component.Opacity / 100.0 * ((double)component.Component.BorderOpacity / 100.0);
+            double opacity = component.Component.Opacity / 100.0 * (component.Component.BorderOpacity / 100.0);
             if (rollOver)
             {
-                if (britsDrawn == 0)
+                if (penWidth == 0)
                 {
-                    britsDrawn = 10; // borders around the rollover is great.
+                    penWidth = 10; // borders around the rollover is great.
                 }
                 else
                 {
                     // E.g. 10 becomes 15. Opacity is forced to 1 so the rollover mark shows even
                     // on a faint component.
-                    britsDrawn = britsDrawn * 1.5;
+                    penWidth = penWidth * 1.5;
                 }
                 opacity = 1;
             }
 
             // With no border and no rollover, the visual is dropped rather than drawn with a
             // zero-width pen.
-            if (britsDrawn <= 0)
+            if (penWidth <= 0)
             {
                 this.RemoveVisual(ref visBorder);
                 return;
@@ -305,19 +303,19 @@ namespace lanbevo
             this.visBorder.Opacity = opacity;
 
             Brush backgroundColor = null;
-            Pen checkMarkPen = new Pen(new SolidColorBrush((rollOver) ? borderSelectedColor : borderColor), britsDrawn);
+            Pen borderPen = new Pen(new SolidColorBrush((rollOver) ? borderSelectedColor : borderColor), penWidth);
 
             using (DrawingContext dc = this.visBorder.RenderOpen())
             {
                 if (this.itemShape == eItemShape.Rectangle)
                 {
-                    dc.DrawRectangle(backgroundColor, checkMarkPen, GetShapeRect(padding.Left, padding.Top, borderWidth, 0, 0));
+                    dc.DrawRectangle(backgroundColor, borderPen, GetShapeRect(padding.Left, padding.Top, borderWidth, 0, 0));
                 }
                 else
                 {
                     double radiusX, radiusY;
                     Point pt = GetShapeEllipse(padding.Left, padding.Top, borderWidth, 0, 0, out radiusX, out radiusY);
-                    dc.DrawEllipse(backgroundColor, checkMarkPen, pt, radiusX, radiusY);
+                    dc.DrawEllipse(backgroundColor, borderPen, pt, radiusX, radiusY);
                 }
             }
         }

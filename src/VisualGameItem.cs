@@ -140,10 +140,10 @@ namespace lanbevo
 
 			double depthRange = adjDepth/2.0;
 			adjDepth = calcPercRange(adjDepth - depthRange, adjDepth + depthRange, level);
-			double color = calcPercRange(0.3, 0.7, level);
+			double opacity = calcPercRange(0.3, 0.7, level);
 
 			shadowEffect.ShadowDepth = adjDepth;
-			shadowEffect.Opacity = color;
+			shadowEffect.Opacity = opacity;
 			shadowEffect.Softness = 0.9;
 
 			// The base light direction of 315 is turned with the item so the shadow stays
@@ -841,15 +841,15 @@ namespace lanbevo
 			// example, dx = 1, dy = 0 gives 90, and dx = 0, dy = -1 gives 0.
 			angle = Math.Atan2(dy, dx);
 			if (angle < 0) 
-				angle += Math.PI*2;
+				angle += BcUtil.PI_MUL_2;
 
-			angle += Math.PI/2;	// its relative to the top, not x
+			angle += BcUtil.PI_DIV_2;	// its relative to the top, not x
 
-			if (angle >= Math.PI*2) 
-				angle -= Math.PI*2;
+			if (angle >= BcUtil.PI_MUL_2) 
+				angle -= BcUtil.PI_MUL_2;
 
 
-			angle *= 180 / Math.PI;
+			angle *= BcUtil.RAD_TO_DEG;
 
 			return true;
 		}
@@ -1007,14 +1007,14 @@ namespace lanbevo
 		}
 		protected void PathAddArc(PathFigure pathFigure, Point p, double radiusX, double radiusY)
 		{
-			ArcSegment lineSegment = new ArcSegment(p, new Size(radiusX, radiusY), 0, false, SweepDirection.Clockwise, true);
-			pathFigure.Segments.Add(lineSegment);
+			ArcSegment arcSegment = new ArcSegment(p, new Size(radiusX, radiusY), 0, false, SweepDirection.Clockwise, true);
+			pathFigure.Segments.Add(arcSegment);
 		}
 
 		protected void PathAddQuadBez(PathFigure pathFigure, Point cp, Point p)
 		{
-			QuadraticBezierSegment lineSegment = new QuadraticBezierSegment(cp, p, true);
-			pathFigure.Segments.Add(lineSegment);
+			QuadraticBezierSegment bezierSegment = new QuadraticBezierSegment(cp, p, true);
+			pathFigure.Segments.Add(bezierSegment);
 		}
 
 		protected Geometry MakeGeometry(PathFigure pathFigure)
@@ -1067,7 +1067,6 @@ namespace lanbevo
 
 		protected override void OnMouseEnter(System.Windows.Input.MouseEventArgs e)
 		{
-            Point p = e.GetPosition(this);			// not currently used
 			// The rollover flag is set unconditionally on enter. On leave, a redraw happens only
 			// if the flag was set.
 			isRollOver = true;
@@ -1085,8 +1084,6 @@ namespace lanbevo
         }
         protected override void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
         {
-            Point p = e.GetPosition(this);
-
             base.OnMouseDown(e);
         }
 		#endregion
