@@ -71,17 +71,17 @@ namespace lanbevo
         /// </summary>
         private void editArmy(BcArmy army)
         {
-            bool t = true;
+            bool retry = true;
             do
             {
                 try
                 {
-                    t = true;
+                    retry = true;
                     if (army == null)
                     {
                         // Cleared before the throw so a missing template is reported once instead
                         // of looping forever.
-                        t = false;
+                        retry = false;
                         throw new Exception("Cannot find army template");
                     }
                     ArmyDefnWindow dwindow = new ArmyDefnWindow(army);
@@ -89,16 +89,16 @@ namespace lanbevo
                     bool? ret = dwindow.ShowDialog();
                     if (ret != null && (bool)ret == true)
                     {
-                        // Saved only on OK; a throw here keeps t true and shows the dialog again.
+                        // Saved only on OK; a throw here keeps retry true and shows the dialog again.
                         BcConfig.Instance.SaveArmyTemplate(army);
                     }
-                    t = false;
+                    retry = false;
                 }
                 catch (Exception ex)
                 {
                     BcMessageBox.ShowError(this, ex.Message.ToString());
                 }
-            } while (t);
+            } while (retry);
         }
 
         private void listBoxTemplates_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)

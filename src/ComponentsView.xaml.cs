@@ -98,13 +98,12 @@ namespace lanbevo
         {
             ComponentEditView cev = new ComponentEditView();
             cev.Owner = this;
-            bool? b = cev.ShowDialog();
-            if (b.HasValue)
+            bool? result = cev.ShowDialog();
+            if (result.HasValue)
             {
-                bool? ok = b;
                 // Only an explicit true from the dialog adds the component; false or null means
                 // the dialog was cancelled.
-                if (ok.GetValueOrDefault() && ok.HasValue)
+                if (result.GetValueOrDefault() && result.HasValue)
                 {
                     AddComponent(cev.Component);
                 }
@@ -122,11 +121,10 @@ namespace lanbevo
                 ComponentEditView cev = new ComponentEditView();
                 cev.Owner = this;
                 cev.Component = com;
-                bool? b = cev.ShowDialog();
-                if (b.HasValue)
+                bool? result = cev.ShowDialog();
+                if (result.HasValue)
                 {
-                    bool? ok = b;
-                    if (ok.GetValueOrDefault() && ok.HasValue)
+                    if (result.GetValueOrDefault() && result.HasValue)
                     {
                         UpdateComponent(cev.Component, idx);
                     }
@@ -150,11 +148,10 @@ namespace lanbevo
                 ComponentEditView cev = new ComponentEditView();
                 cev.Owner = this;
                 cev.Component = ncom;
-                bool? b = cev.ShowDialog();
-                if (b.HasValue)
+                bool? result = cev.ShowDialog();
+                if (result.HasValue)
                 {
-                    bool? ok = b;
-                    if (ok.GetValueOrDefault() && ok.HasValue)
+                    if (result.GetValueOrDefault() && result.HasValue)
                     {
                         AddComponent(cev.Component);
                     }

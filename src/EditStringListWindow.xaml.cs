@@ -40,8 +40,7 @@ public partial class EditStringListWindow : Window
       bool? dres = esw.ShowDialog();
       if (dres != null)
       {
-        bool? res = dres;
-        if (res.GetValueOrDefault() && res.HasValue)
+        if (dres.GetValueOrDefault() && dres.HasValue)
         {
           // Update the items with the new ones
           items.Clear();

@@ -32,9 +32,9 @@ namespace lanbevo
 			// loading the preview table act on that object, not on the instance the caller passed
 			// in.
 			BcGame game = (BcGame)(g.Clone());
-			BcGameExportParams.eExportType ing = BcGameExportParams.eExportType.Image;
+			BcGameExportParams.eExportType exportType = BcGameExportParams.eExportType.Image;
 
-			gameExportParams = new BcGameExportParams(game, ing);
+			gameExportParams = new BcGameExportParams(game, exportType);
 
 			InitializeComponent();
 
@@ -42,7 +42,7 @@ namespace lanbevo
 			stackPanelMain.DataContext = gameExportParams;
 
 			// a dummy to select the defaults
-			BcGameExportParams dummy = new BcGameExportParams(game, ing);
+			BcGameExportParams dummy = new BcGameExportParams(game, exportType);
 
 			// Load all parameters from an instance of the export
 			origW = zoomBox.Width;

@@ -240,11 +240,11 @@ namespace lanbevo
 
         private void defineArmy(BcArmy army)
         {
-            ArmyDefnWindow a = new ArmyDefnWindow(army);
-            a.Owner = this;
+            ArmyDefnWindow dlg = new ArmyDefnWindow(army);
+            dlg.Owner = this;
             // The army editor is told whether this is a new game.
-            a.isNewGame = isNewGame;
-            if (a.ShowDialog() == true)
+            dlg.isNewGame = isNewGame;
+            if (dlg.ShowDialog() == true)
             {
                 updateColorButtons();
             }

@@ -69,7 +69,7 @@ namespace lanbevo
             {
                 if (yourLicense == null || yourLicense.Length == 0)
                 {
-                    yourLicense = "No License Specified";
+                    yourLicense = BCIPLicense.NO_LICENSE_SPECIFIED;
                 }
                 return (yourLicense);
             }
@@ -82,7 +82,7 @@ namespace lanbevo
             {
                 if (yourGameSystem == null || yourGameSystem.Length == 0)
                 {
-                    yourGameSystem = "No Standard Game";
+                    yourGameSystem = BCIPRight.NO_STANDARD_GAME;
                 }
                 return (yourGameSystem);
             }
@@ -423,19 +423,19 @@ namespace lanbevo
             SnapAngle = 5;
             TurnDistance = 12;
             workingDisplayProfileSet.setDefaultZoomLevelThresholds();
-            MoveAnimationDuration = 500;
+            MoveAnimationDuration = VisualGameItem.DEFAULT_ANIMATION_DURATION;
             NoKeyMouseMoveOperation = TableControl.eMouseMoveOperation.MoveAndTurn;
             AltKeyMouseMoveOperation = TableControl.eMouseMoveOperation.Turn;
             CtrlKeyMouseMoveOperation = TableControl.eMouseMoveOperation.Move;
             GridWidth = 100;
             GridTone = BcTable.eTone.Dark;
             
-            SingleModelName = "Trooper";
+            SingleModelName = BcUnit.DEFAULT_SINGLE_MODEL_NAME;
             Formation = BcUnit.eFormation.Tight;
             DeploymentFormationGap = 1;
             MaxFormationGap = 2;
             FormationGapMeasurmentUnit = MeasurmentUnits.eMeasurmentUnits.inches;
-            BaseSize = BcUnit.eBaseSize.Square_20mm;
+            BaseSize = BcUnit.DEFAULT_BASE_SIZE;
         }
 
         private void buttonShowAllHints_Click(object sender, RoutedEventArgs e)

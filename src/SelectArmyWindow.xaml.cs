@@ -33,18 +33,18 @@ namespace lanbevo
                     d.armyNames.Add(game.ArmyB.Name);
 
                     d.Owner = owner;
-                    bool? t = d.ShowDialog();
+                    bool? result = d.ShowDialog();
 
-                    if (t != null && (bool)t == true)
+                    if (result != null && (bool)result == true)
                     {
                         // Any index other than 0 means ArmyB.
-                        BcArmy b = null;
-                        if (d.selectedArmy == 0) { b = game.ArmyA; }
-                        else { b = game.ArmyB; }
+                        BcArmy selected = null;
+                        if (d.selectedArmy == 0) { selected = game.ArmyA; }
+                        else { selected = game.ArmyB; }
 
-                        if (b != null)
+                        if (selected != null)
                         {
-                            army.CopyFrom(b);
+                            army.CopyFrom(selected);
                             ret = true;
                         }
                     }

@@ -27,13 +27,13 @@ namespace lanbevo {
         private void buttonExportComplete_Click(object sender, RoutedEventArgs e) {
             // Setting DialogResult closes the window and makes ShowDialog return true.
             this.OptionChoice = 1;
-            ((Window)this).DialogResult = true;
+            this.DialogResult = true;
         }
 
 
         private void buttonExportSnaphot_Click(object sender, RoutedEventArgs e) {
             this.OptionChoice = 2;
-            ((Window)this).DialogResult = true;
+            this.DialogResult = true;
         }
     }
 }

@@ -80,7 +80,7 @@ namespace lanbevo
             DependencyProperty.Register("ContOpacity", typeof(double), typeof(TurnTitleControl), new FrameworkPropertyMetadata(1.0, 
                 FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.Journal, null, null));
         private static DependencyProperty TargetElementProperty =
-            DependencyProperty.Register("TargetElement", typeof(UIElement), typeof(TurnTitleControl), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("TargetElement", typeof(UIElement), typeof(TurnTitleControl), new FrameworkPropertyMetadata(null));
         // Properties
         public String TurnTitle
         {

@@ -29,7 +29,7 @@ namespace lanbevo {
         public string YourLicense {
             // A null or empty licence is replaced by the placeholder and kept in the field without
             // notifying, so a Save after any read stores the placeholder.
-            get { if ((yourLicense == null) || (yourLicense.Length == 0)) { yourLicense = "No License Specified"; }
+            get { if ((yourLicense == null) || (yourLicense.Length == 0)) { yourLicense = BCIPLicense.NO_LICENSE_SPECIFIED; }
                 return yourLicense;
             }
             set { yourLicense = value; NotifyPropertyChanged(); }

@@ -203,7 +203,7 @@ namespace lanbevo
             double fitHeight = content.Height;
             if (ZoomMode == eZoomMode.FitVisible)
             {
-                double radians = angle * Math.PI / 180.0;
+                double radians = angle * BcUtil.DEG_TO_RAD;
                 double cos = Math.Abs(Math.Cos(radians));
                 double sin = Math.Abs(Math.Sin(radians));
                 fitWidth = content.Width * cos + content.Height * sin;

@@ -32,12 +32,12 @@ namespace lanbevo
             DependencyProperty.Register("Zoom", typeof(double), typeof(ZoomSlideControl), new FrameworkPropertyMetadata(100.0,
                 new PropertyChangedCallback(PropertyChanged_Zoom)));
         public static readonly DependencyProperty ZoomBoxProperty =
-            DependencyProperty.Register("ZoomBox", typeof(ZoomBoxPanel), typeof(ZoomSlideControl), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("ZoomBox", typeof(ZoomBoxPanel), typeof(ZoomSlideControl), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty ContOpacityProperty =
             DependencyProperty.Register("ContOpacity", typeof(double), typeof(ZoomSlideControl), new FrameworkPropertyMetadata(1.0,
                 FrameworkPropertyMetadataOptions.AffectsRender, null, null));
         public static readonly DependencyProperty TargetElementProperty =
-            DependencyProperty.Register("TargetElement", typeof(UIElement), typeof(ZoomSlideControl), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("TargetElement", typeof(UIElement), typeof(ZoomSlideControl), new FrameworkPropertyMetadata(null));
 
         public double Zoom
         {
