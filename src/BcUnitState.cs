@@ -951,7 +951,7 @@ namespace lanbevo
             // the line stays symmetric. Files then alternate east (odd f) and west (even f).
             // Example with 1-inch bases and no gap: 4 files give X = -0.5, 0.5, -1.5, 1.5, and 3
             // files give 0, 1, -1.
-            bool island_model = (numFiles % 2 == 0);
+            bool even_files = (numFiles % 2 == 0);
             bool staggered_row = false;
             double between_model_gap;
             if (Formation != BcUnit.eFormation.Tight)
@@ -1025,7 +1025,7 @@ namespace lanbevo
                             pm.Y = ytop + models[m].Dimension.CY;                            
                             if (f == 0)
                             {
-                                if (island_model)
+                                if (even_files)
                                 {
                                     pm.X = (-1 * models[m].Dimension.CX) - (between_model_gap/2.0) + delta_x_start_pos;
                                 }
@@ -1100,7 +1100,7 @@ namespace lanbevo
             double ly, wx, ex;
             double stagger_offset_per_row = 0;
             double port_starboard_offset_row = 0;
-            bool island_model = (numFiles % 2 == 0);
+            bool even_files = (numFiles % 2 == 0);
             bool staggered_row = false;
             double between_model_gap;
             between_model_gap = 0.0;
@@ -1137,7 +1137,7 @@ namespace lanbevo
                             pm.Y = ytop + models[m].Dimension.CY;
                             if (f == 0)
                             {
-                                if (island_model)
+                                if (even_files)
                                 {
                                     pm.X = (-1 * models[m].Dimension.CX) - (between_model_gap / 2.0) + delta_x_start_pos;
                                 }

@@ -531,11 +531,11 @@ namespace lanbevo
                 // The gap between the top of the line box and the top of the glyph ink.
                 double textLineOffset = ft.Height + ft.OverhangAfter - ft.Extent;
 
-                double textCenter = ft.Extent;
-                double lineCenter = componentDimension.Y - textCenter;
+                double textHeight = ft.Extent;
+                double spareHeight = componentDimension.Y - textHeight;
                 // Centres the ink within the component height. E.g. Y = 96, Extent = 70, gap = 10
                 // gives 26 / 2 - 10 = 3, so the ink spans 13 to 83, with 13 to spare on each side.
-                double offsetY = lineCenter / 2.0 - textLineOffset;
+                double offsetY = spareHeight / 2.0 - textLineOffset;
 
                 using (DrawingContext dc = this.visText.RenderOpen())
                 {
