@@ -114,9 +114,9 @@ namespace lanbevo
                 numTurns = value;
                 IsDirty = true;
 
-                if (activeRound >= (numTurns * ROUNDS_PER_TURN + FIRST_TURN))
+                if (activeRound >= NumRounds)
                 {
-                    activeRound = numTurns * ROUNDS_PER_TURN + FIRST_TURN - 1;
+                    activeRound = NumRounds - 1;
                 }
             }
         }
